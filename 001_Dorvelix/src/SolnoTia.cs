@@ -1,0 +1,91 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Dorvelix
+{
+    public class SolnoTia : IDisposable
+    {
+        /// <summary>
+        /// U1 marshals the bool as a single byte on the native side.
+        /// </summary>
+        public unsafe delegate void ProgressCallbackCppDelegate(std.ba* transferId, Int64 numberOfFilesUploaded, Int64 bytesSkipped, double totalMBytesPerSec, double MBytesPerSecAvg, double MBytesPerSecActual, int requestRetriesCount, Int64 fileCompletedIndex, [MarshalAs(UnmanagedType.U1)] bool isCompleted, std.ba* uploadToken);
+        public delegate void ProgressCallbackNETDelegate(long numberOfFilesUploaded, long bytesSkipped, double totalMBytesPerSec, double MBytesPerSecAvg, double MBytesPerSecActual, int requestRetriesCount, long fileCompletedIndex, [MarshalAs(UnmanagedType.U1)] bool isCompleted, String uploadToken);
+        public ProgressCallbackNETDelegate ProgressCallbackInstanceNET;
+
+        public unsafe delegate void CompleteCallbackCppDelegate(std.ba* reserved, std.ba* transferId, std.ba* transferUrl);
+        public delegate void CompleteCallbackNETDelegate(string transferId, string transferUrl);
+        public CompleteCallbackNETDelegate CompleteCallbackInstanceNET;
+
+        public unsafe delegate void ExceptionCallbackCppDelegate(std.ba* reserved, std.exception* ex);
+        public delegate void ExceptionCallbackNETDelegate(Exception ex);
+        public ExceptionCallbackNETDelegate ExceptionCallbackInstanceNET;
+
+        public unsafe delegate void DownloadCompleteCallbackCppDelegate(std.ba* downloadUrl);
+        public delegate void DownloadCompleteCallbackNETDelegate();
+        public DownloadCompleteCallbackNETDelegate DownloadCompleteCallbackInstanceNET;
+
+        public delegate void GlobalStaticticsCallbackCppDelegate(Int64 bytesPerSecUpload, Int64 totalBytesUploaded, Int64 bytesPerSecDownload, Int64 totalBytesDownloaded);
+        public delegate void GlobalStaticticsCallbackNETDelegate(Int64 bytesPerSecUpload, Int64 totalBytesUploaded, Int64 bytesPerSecDownload, Int64 totalBytesDownloaded);
+        public GlobalStaticticsCallbackNETDelegate GlobalStaticticsCallbackInstanceNET;
+
+        private unsafe dorvelix.Client* client; // Ptr to Cpp class 'Client'
+
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            // Only the explicit Dispose path releases the native client; with A_0 false nothing is
+            // freed here.
+            if (A_0)
+            {
+                this.DeleteClient();
+            }
+        }
+
+    private unsafe void DeleteClient()
+    {
+      dorvelix.Client* ptr = this.client;
+      if ((IntPtr) ptr != new IntPtr())
+      {
+        // Module1.asr receives the pointer before delete releases its memory; swapping these two
+        // calls would hand it freed memory.
+        Module1.asr(ptr);
+        Module1.delete((void*) ptr, 16U);
+      }
+      // Zeroing the field after freeing means a second call finds a zero pointer and skips the
+      // free, so repeated Dispose never deletes the native client twice.
+      this.client = (dorvelix.Client*) 0;
+    }
+
+    public string Ping(string str)
+    {
+      return "Pong: " + str;
+    }
+
+    public unsafe int GetPacketSize()
+    {
+      // Passes the current client pointer as is; after Dispose it is zero.
+      return Module1.ase(this.client);
+    }
+
+    public unsafe double GetThrottlingAggressiveness()
+    {
+      return Module1.asc(this.client);
+    }
+
+    public unsafe int GetThrottlingInterval()
+    {
+      return (int) Module1.asa(this.client);
+    }
+
+    public unsafe double GetThrottlingSmoothingFactor()
+    {
+      return Module1.ary(this.client);
+    }
+
+    public void Dispose()
+    {
+      this.Dispose(true);
+      // The native client has already been released, so this object does not need finalization.
+      GC.SuppressFinalize((object) this);
+    }
+    }
+}
