@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
+using Newtonsoft.Json;
 
 namespace Dorvelix
 {
@@ -29,6 +32,11 @@ namespace Dorvelix
         public GlobalStaticticsCallbackNETDelegate GlobalStaticticsCallbackInstanceNET;
 
         private unsafe dorvelix.Client* client; // Ptr to Cpp class 'Client'
+
+        public unsafe SolnoTia(string version)
+        {
+            this.client = Module1.CreateClient(version);
+        }
 
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
         {
@@ -79,6 +87,102 @@ namespace Dorvelix
     public unsafe double GetThrottlingSmoothingFactor()
     {
       return Module1.ary(this.client);
+    }
+
+    public unsafe void SetThrottlingAggressiveness(double aggressiveness)
+    {
+      Module1.SetThrottlingAggressiveness(this.client, aggressiveness);
+    }
+
+    public unsafe void SetThrottlingInterval(int milliseconds)
+    {
+      Module1.SetThrottlingInterval(this.client, milliseconds);
+    }
+
+    public unsafe void SetThrottlingSmoothingFactor(double smoothingFactor)
+    {
+      Module1.SetThrottlingSmoothingFactor(this.client, smoothingFactor);
+    }
+
+    public unsafe void SetUploadLimit(long bytesPerSecond)
+    {
+      Module1.SetUploadLimit(this.client, bytesPerSecond);
+    }
+
+    public unsafe void SetDownloadLimit(long bytesPerSecond)
+    {
+      Module1.SetDownloadLimit(this.client, bytesPerSecond);
+    }
+
+    public static void SetGlobalUploadLimit(long bytesPerSecond)
+    {
+      Module1.SetGlobalUploadLimit(bytesPerSecond);
+    }
+
+    public static void SetGlobalDownloadLimit(long bytesPerSecond)
+    {
+      Module1.SetGlobalDownloadLimit(bytesPerSecond);
+    }
+
+    public unsafe void PauseTransfer()
+    {
+      Module1.PauseTransfer(this.client);
+    }
+
+    public unsafe void ResumeTransfer()
+    {
+      Module1.ResumeTransfer(this.client);
+    }
+
+    public unsafe void CancelTransfer()
+    {
+      Module1.CancelTransfer(this.client);
+    }
+
+    public unsafe void RegisterTransferStatsCallback(GlobalStaticticsCallbackNETDelegate callback)
+    {
+      this.GlobalStaticticsCallbackInstanceNET = callback;
+      Module1.RegisterTransferStatsCallback(this.client, callback.Invoke);
+    }
+
+    public static string InitializeUpload(string loginToken, Dictionary<string, string> files, string to, string from, string subject, string message, bool notify, bool confirmation, int days, string password, string environment)
+    {
+      return Module1.InitializeUpload(loginToken, files, to, from, subject, message, notify, confirmation, days, password, environment);
+    }
+
+    public static string InitializeDownload(string loginToken, string transferId, List<string> fileIds, string savePathOnDisk, string trackId, string password, string environment)
+    {
+      return Module1.InitializeDownload(loginToken, transferId, fileIds, savePathOnDisk, trackId, password, environment);
+    }
+
+    public unsafe void UploadTransferAsync(string loginToken, string transferId, ProgressCallbackNETDelegate progress, CompleteCallbackNETDelegate complete, ExceptionCallbackNETDelegate error)
+    {
+      this.ProgressCallbackInstanceNET = progress;
+      this.CompleteCallbackInstanceNET = complete;
+      this.ExceptionCallbackInstanceNET = error;
+      Module1.UploadTransferAsync(this.client, loginToken, transferId, progress.Invoke, complete.Invoke, error.Invoke);
+    }
+
+    public unsafe void DownloadTransferAsync(string loginToken, string transferId, ProgressCallbackNETDelegate progress, DownloadCompleteCallbackNETDelegate complete, ExceptionCallbackNETDelegate error)
+    {
+      this.ProgressCallbackInstanceNET = progress;
+      this.DownloadCompleteCallbackInstanceNET = complete;
+      this.ExceptionCallbackInstanceNET = error;
+      Module1.DownloadTransferAsync(this.client, loginToken, transferId, progress.Invoke, complete.Invoke, error.Invoke);
+    }
+
+    /// <summary>
+    /// The transfers that the core keeps on disk because they have not completed, also those an
+    /// earlier run left.
+    /// </summary>
+    public static List<OngoingTransfer> GetOngoingTransfers()
+    {
+      return Module1.GetOngoingTransfers().Select(JsonConvert.DeserializeObject<OngoingTransfer>).ToList();
+    }
+
+    public static void RemoveOngoingTransfer(string transferId)
+    {
+      Module1.RemoveOngoingTransfer(transferId);
     }
 
     public void Dispose()
