@@ -140,7 +140,7 @@ namespace SynoVel
                 {
                     try
                     {
-                        SynoVelConfig.LoginToken = ApiAuthenticationLogin.Invoke(email, password, false, PublicCommonConst.Sources.SRC_SYNOVEL_WINDOWS, SynoVelUtil.GetCurrentEnvironment()).logintoken;
+                        SynoVelConfig.LoginToken = ApiAuthenticationLogin.Invoke(email, password, false, PublicCommonConst.Sources.Desktop, SynoVelUtil.GetCurrentEnvironment()).logintoken;
                      
                         // The token is stored and saved before the main window is rebuilt for the
                         // signed-in user.
@@ -394,7 +394,7 @@ namespace SynoVel
             else if (loginResponse.isNewUser)
             {
                 // Always names the live environment's host, whichever environment is in use.
-                var recommendedEnvironment = PublicCommonConst.EnvToHost(PublicCommonConst.DorvelixEnvironment.ENV_LIVE);
+                var recommendedEnvironment = PublicCommonConst.EnvToHost(PublicCommonConst.DorvelixEnvironment.PROD);
                 MessageBoxExtended.Show(string.Format("Your Dorvelix account has just been created. Please review your personal information on {0} web page and fill in all missing details.", recommendedEnvironment));
             }
         }

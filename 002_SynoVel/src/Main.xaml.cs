@@ -265,7 +265,7 @@ namespace SynoVel
                     if (anyTransfer is OutgoingTransfer)
                     {
                         var outgoingTransfer = anyTransfer as OutgoingTransfer;
-                        if (outgoingTransfer.dorvelixCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
+                        if (outgoingTransfer.filemailCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
                         {
                             transferAlreadyExists = false;
                         }
@@ -273,7 +273,7 @@ namespace SynoVel
                     else if (anyTransfer is Controls.IncomingTransfer)
                     {
                         var incomingTransfer = anyTransfer as IncomingTransfer;
-                        if (incomingTransfer.dorvelixCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
+                        if (incomingTransfer.filemailCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
                         {
                             transferAlreadyExists = false;
                         }
@@ -412,7 +412,7 @@ namespace SynoVel
 
                 // Relies on UserType being ordered, so every type at or above Premium gets the
                 // company logo.
-                if (App.GetUserType() >= UserType.Premium)
+                if (App.GetUserType() >= UserType.Pro2)
                 {
                     // The company is read on a background task. The BitmapImage is created on the
                     // dispatcher because imgLogo is a UI element.
@@ -455,7 +455,7 @@ namespace SynoVel
                 menuItemSettings.Visibility = Visibility.Visible;
                 menuItemContacts.Visibility = Visibility.Visible;
                 menuItemHelp.Visibility = Visibility.Visible;
-                if (App.GetUserType() >= UserType.Premium)
+                if (App.GetUserType() >= UserType.Pro2)
                 {
                     menuItemInbox.Visibility = Visibility.Visible;
                     menuItemReceiveFiles.Visibility = Visibility.Visible;
@@ -470,7 +470,7 @@ namespace SynoVel
                 var newFilesToAdd = false;
                 foreach (string dirOrFile in args.Skip(1))
                 {
-                    if (File.Exists(dirOrFile) || Directory.Exists(dirOrFile))
+                    if (System.IO.File.Exists(dirOrFile) || Directory.Exists(dirOrFile))
                     {
                         pageNew.fileAndDirHandler.AddFileOrDirectory(dirOrFile);
                         newFilesToAdd = true;
@@ -942,7 +942,7 @@ namespace SynoVel
                 var commonTransfer = anyTransfer as TransferControl;
                 // Queued, paused and transferring items count as unfinished. Every child of
                 // transferHolder is expected to be a TransferControl.
-                if ( commonTransfer.TransferStatus == TransferStatusEnum.InQueue || commonTransfer.TransferStatus == TransferStatusEnum.Paused || commonTransfer.TransferStatus == TransferStatusEnum.Transferring )
+                if ( commonTransfer.TransferStatus == TransferStatusEnum.Idle || commonTransfer.TransferStatus == TransferStatusEnum.Paused || commonTransfer.TransferStatus == TransferStatusEnum.Transferring )
                 {
                     numberOfIncompleteTransfers++;
                 }

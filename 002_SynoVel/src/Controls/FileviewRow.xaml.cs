@@ -68,7 +68,7 @@ namespace SynoVel.Controls {
                 // through the dispatcher.
                 SynoVelUtil.RunTask(() => {
                     try {
-                        ApiTransferFileRename.Invoke(SynoVelConfig.LoginToken, file.fileid, newFilename, false, PublicCommonConst.DorvelixEnvironment.PRODUCTION);
+                        ApiTransferFileRename.Invoke(SynoVelConfig.LoginToken, file.fileid, newFilename, false, PublicCommonConst.DorvelixEnvironment.PROD);
                     }
                     catch (Exception ex) {
                         SynoVelUtil.HandleInvalidLoginTokenException(ex);
@@ -112,7 +112,7 @@ namespace SynoVel.Controls {
             if (dr == MessageBoxResult.Yes) {
                 SynoVelUtil.RunTask(() => {
                     try {
-                        ApiTransferFileDelete.Invoke(SynoVelConfig.LoginToken, file.fileid, false, PublicCommonConst.DorvelixEnvironment.PRODUCTION);
+                        ApiTransferFileDelete.Invoke(SynoVelConfig.LoginToken, file.fileid, false, PublicCommonConst.DorvelixEnvironment.PROD);
                     }
                     catch (Exception ex) {
                         SynoVelUtil.HandleInvalidLoginTokenException(ex);

@@ -11,9 +11,9 @@ using System.Windows.Media;
 using SynoVel.Config;
 using SynoVel.Pages;
 using SynoVel.Util;
-using FilemailPublicCommon;
-using FilemailPublicCommon.Api;
-using FilemailPublicCommon.Api.Dto.Entities;
+using DorvelixPublicCommon;
+using DorvelixPublicCommon.Api;
+using DorvelixPublicCommon.Api.Dto.Entities;
 using Humanizer;
 using log4net;
 
@@ -80,7 +80,7 @@ namespace SynoVel.Controls
         {
             InitializeComponent();
             IncomingTransferType = IncomingTransferTypeEnum.ResumedTransfer;
-            filemailCoreTransferId = ot.FilemailCoreTransferId;
+            filemailCoreTransferId = ot.DorvelixCoreTransferId;
             TotalTransferSize = ot.TotalTransferSize;
             savePathOnDisk = ot.DownloadPathOnDisk;
             // This text is overwritten by PopulateData below, which always shows 0 bytes done.
@@ -373,19 +373,19 @@ namespace SynoVel.Controls
                 {
                     // An API exception first shows its own message box. It then also falls through
                     // to the generic message below, so the user can see two boxes.
-                    if (ex is FilemailApiException)
+                    if (ex is DorvelixApiException)
                     {
-                        var apiException = ex as FilemailApiException;
+                        var apiException = ex as DorvelixApiException;
                         // A logged-out session cannot resume the download, so the application
                         // restarts to let the user log in again.
-                        if (apiException.Status == FilemailStatusCodes.NoUserLoggedIn)
+                        if (apiException.Status == DorvelixApiStatusCodes.NoUserLoggedIn)
                         {
                             System.Windows.Forms.MessageBox.Show("This account has been logged out. You need to log in again.");
                             SynoVelUtil.RestartApplication();
                         }
                         else
                         {
-                            System.Windows.Forms.MessageBox.Show("Error: " + apiException.FilemailErrorMessage);
+                            System.Windows.Forms.MessageBox.Show("Error: " + apiException.DorvelixErrorMessage);
                         }
                     }
                     if (ex.Message.Contains("Not enough free space"))

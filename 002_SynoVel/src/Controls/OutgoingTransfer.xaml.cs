@@ -9,7 +9,7 @@ using Dorvelix;
 using SynoVel.Config;
 using SynoVel.Pages;
 using SynoVel.Util;
-using FilemailPublicCommon;
+using DorvelixPublicCommon;
 using Humanizer;
 
 namespace SynoVel.Controls
@@ -37,7 +37,7 @@ namespace SynoVel.Controls
             // A resumed transfer already has a core transfer id, and its progress comes from the
             // stored byte counts, for example 250 of 1000 bytes gives 0.25.
             OutgoingTransferType = OutgoingTransferTypeEnum.ResumedTransfer;
-            filemailCoreTransferId = ot.FilemailCoreTransferId;
+            filemailCoreTransferId = ot.DorvelixCoreTransferId;
 
             lblProgressText.Content = PublicCommonUtil.BytesToString(ot.BytesTransferred) + " of " + PublicCommonUtil.BytesToString(ot.TotalTransferSize) + " done";
             // Progress is a fraction from 0 to 1.
@@ -156,18 +156,18 @@ namespace SynoVel.Controls
         {
             log.Warn("Exception occured in FilemailUdpCore", ex);
 
-            if (ex is FilemailPublicCommon.Api.FilemailApiException)
+            if (ex is DorvelixPublicCommon.Api.DorvelixApiException)
             {
-                FilemailPublicCommon.Api.FilemailApiException fae = ex as FilemailPublicCommon.Api.FilemailApiException;
+                DorvelixPublicCommon.Api.DorvelixApiException fae = ex as DorvelixPublicCommon.Api.DorvelixApiException;
 
-                if (fae.Status == FilemailPublicCommon.Api.FilemailApiStatusCodes.InvalidToken)
+                if (fae.Status == DorvelixPublicCommon.Api.DorvelixApiStatusCodes.InvalidToken)
                 {
                     // With an invalid token nothing else can continue, so the application restarts
                     // after the message.
                     MessageBoxExtended.Show("This account has been logged out. You need to log in again.");
                     SynoVelUtil.RestartApplication();
                 }
-                else if (fae.Status == FilemailPublicCommon.Api.FilemailApiStatusCodes.TransferDenied)
+                else if (fae.Status == DorvelixPublicCommon.Api.DorvelixApiStatusCodes.TransferDenied)
                 {
                     // This is thrown when we're trying to upload a transfer that is still open in /send and is denied
                     SynoVelUtil.RunTaskInDispachThread(() => {
@@ -180,33 +180,33 @@ namespace SynoVel.Controls
                         Main.GetInstance().ShowBlockedPopup();
                     });
                 }
-                else if (fae.Status == FilemailPublicCommon.Api.FilemailApiStatusCodes.TransferSizeExceedsUserMax)
+                else if (fae.Status == DorvelixPublicCommon.Api.DorvelixApiStatusCodes.TransferSizeExceedsUserMax)
                 {
                     SynoVelUtil.RunTaskInDispachThread(() => {
                         var user = App.GetUser();
                         var userType = App.GetUserType();
 
                         // Open modal to show error
-                        Main.GetInstance().ShowModalBackground();
+                        Main.GetInstance().ShowModalBackground(true);
 
                         string title = "";
-                        string content = fae.FilemailErrorMessage;
+                        string content = fae.DorvelixErrorMessage;
                         string buttonText = "Upgrade";
                         Action buttonAction = null;
 
                         try
                         {
                             // Separate title and content
-                            if (fae.FilemailErrorMessage.Contains("\n"))
+                            if (fae.DorvelixErrorMessage.Contains("\n"))
                             {
-                                title = fae.FilemailErrorMessage.Split('\n')[0];
-                                content = fae.FilemailErrorMessage.Split('\n')[2];
+                                title = fae.DorvelixErrorMessage.Split('\n')[0];
+                                content = fae.DorvelixErrorMessage.Split('\n')[2];
                                 content = content.Replace("\n", Environment.NewLine);
                             }
                         }
                         catch (Exception ex2)
                         {
-                            log.Warn("Error when setting title/content text. fae.FilemailErrorMessage is: '" + fae.FilemailErrorMessage + "'", ex2);
+                            log.Warn("Error when setting title/content text. fae.DorvelixErrorMessage is: '" + fae.DorvelixErrorMessage + "'", ex2);
                         }
 
                         // These checks run in order and a later match overrides an earlier one.
@@ -239,31 +239,31 @@ namespace SynoVel.Controls
                         Main.GetInstance().pageNew.ShowSizeBlockedPopup(title, content, buttonText, buttonAction);
                     });
                 }
-                else if (fae.Status == FilemailPublicCommon.Api.FilemailApiStatusCodes.StorageQuotaFull)
+                else if (fae.Status == DorvelixPublicCommon.Api.DorvelixApiStatusCodes.StorageQuotaFull)
                 {
                     // Storage quota full
                     SynoVelUtil.RunTaskInDispachThread(() => {
                         // Open modal to show error
-                        Main.GetInstance().ShowModalBackground();
+                        Main.GetInstance().ShowModalBackground(true);
 
                         string title = "";
-                        string content = fae.FilemailErrorMessage;
+                        string content = fae.DorvelixErrorMessage;
                         string buttonText = "OK";
                         Action buttonAction = null;
 
                         try
                         {
                             // Separate title and content
-                            if (fae.FilemailErrorMessage.Contains("\n"))
+                            if (fae.DorvelixErrorMessage.Contains("\n"))
                             {
-                                title = fae.FilemailErrorMessage.Split('\n')[0];
-                                content = fae.FilemailErrorMessage.Split('\n')[2];
+                                title = fae.DorvelixErrorMessage.Split('\n')[0];
+                                content = fae.DorvelixErrorMessage.Split('\n')[2];
                                 content = content.Replace("\n", Environment.NewLine);
                             }
                         }
                         catch (Exception ex2)
                         {
-                            log.Warn("Error when setting title/content text. fae.FilemailErrorMessage is: '" + fae.FilemailErrorMessage + "'", ex2);
+                            log.Warn("Error when setting title/content text. fae.DorvelixErrorMessage is: '" + fae.DorvelixErrorMessage + "'", ex2);
                         }
 
                         // Cancel transfer
@@ -276,7 +276,7 @@ namespace SynoVel.Controls
                 }
                 else
                 {
-                    MessageBoxExtended.Show("Error: " + fae.FilemailErrorMessage);
+                    MessageBoxExtended.Show("Error: " + fae.DorvelixErrorMessage);
                 }
             }
             else

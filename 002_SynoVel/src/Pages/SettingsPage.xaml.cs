@@ -9,7 +9,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SolnoTia;
 using SynoVel.Config;
 using SynoVel.Util;
 using Microsoft.Win32;
@@ -94,7 +93,7 @@ namespace SynoVel.Pages
                     // The null arguments are passed for fields this section does not edit; only
                     // notify, confirmation, days available, subject and signature come from the
                     // form.
-                    Connector.ApiUserUpdate.Invoke(token, null, null, null, null, true, defaultNotify,
+                    DorvelixPublicCommon.Connector.ApiUserUpdate.Invoke(token, null, null, null, null, true, defaultNotify,
                         defaultConfirmation, null, daysAvailable, defaultSubject, defaultSignature, null, null, false,
                         null, null, null, false, SynoVelUtil.GetCurrentEnvironment());
                     // Fetching the user again with true refreshes the copy that later calls read
@@ -324,7 +323,7 @@ namespace SynoVel.Pages
         private void PopulateCustomFields()
         {
             // Below Premium the list stays empty, so the grid shows no fields.
-            if (App.GetUserType() >= UserType.Premium)
+            if (App.GetUserType() >= UserType.Pro2)
             {
                 listOfCustomFields.Clear();
                 AddToListOfCustomFields("domain", "The domain of the sender. E.g. studio.example");

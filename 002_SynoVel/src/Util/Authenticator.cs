@@ -2,7 +2,7 @@ using DorvelixPublicCommon.Api;
 using DorvelixPublicCommon.Api.Dto.Object;
 using DorvelixPublicCommon.Api.Dto.ResponseObjects;
 using DorvelixPublicCommon.Connector;
-using DorvelixPublicCommon.PublicCommonConst;
+using static DorvelixPublicCommon.PublicCommonConst;
 
 namespace SynoVel.Util
 {
@@ -16,7 +16,7 @@ namespace SynoVel.Util
 		public static DorvelixEnvironment GetEnvironment(bool dev)
 		{
 			// Only Dev or Prod can come out of this.
-			return dev ? DorvelixEnvironment.Dev : DorvelixEnvironment.Prod;
+			return dev ? DorvelixEnvironment.Dev : DorvelixEnvironment.PROD;
 		}
 
 		public LoginResponse Login(string logintoken)

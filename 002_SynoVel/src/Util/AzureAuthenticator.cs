@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using DorvelixPublicCommon.PublicCommonConst;
+using static DorvelixPublicCommon.PublicCommonConst;
 using Microsoft.Identity.Client;
 
 namespace SynoVel.Util

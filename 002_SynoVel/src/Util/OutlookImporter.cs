@@ -204,7 +204,7 @@ namespace SynoVel.Util
 
                         if (contactsToSync.Count > 0)
                         {
-                            Main.GetInstance().SetTaskbarMessage("Synchronized " + contactsToSync.Count + " email addresses from Outlook", timoutMillis: 5000);
+                            Main.GetInstance().SetTaskbarMessage("Synchronized " + contactsToSync.Count + " email addresses from Outlook", timeout: 5000);
                         }
                         App.GetContacts();
                     }

@@ -3,6 +3,7 @@ using System;
 using System.Net;
 using System.Diagnostics;
 using System.IO;
+using System.Xml.Linq;
 
 namespace SynoVel.Util
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Diagnostics;
 using System.IO;
+using System.Xml.Linq;
 using System.IO.Compression;
 using log4net.Config;
 

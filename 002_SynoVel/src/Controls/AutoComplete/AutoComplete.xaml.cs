@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using SynoVel.Pages.NewTransfer;
 using SynoVel.Util;
 
 namespace SynoVel.Controls.AutoComplete
