@@ -213,13 +213,13 @@ namespace SynoVel
                             UpdateHandlerAuto.DownloadAutoUpdate();
                             autoUpdateVersion = newestAutoUpdateVersionAvailable;
                         }
-                        // Checks once an hour (3,600,000 ms).
-                        Thread.Sleep(3600000);
                     }
                     catch (Exception e)
                     {
                         log.Info("Error checking for new version", e);
                     }
+                    // Checks once an hour (3,600,000 ms), also after a failed check.
+                    Thread.Sleep(3600000);
 
                 }
             });
@@ -517,7 +517,7 @@ namespace SynoVel
                     }
                     catch (Exception e)
                     {
-                        var msg = "Unable to start download from URI " + args[0];
+                        var msg = "Unable to start download from URI " + args[1].Split('?')[0];
                         log.Warn(msg, e);
                         MessageBoxExtended.Show(msg + " " + e.ToString());
                     }

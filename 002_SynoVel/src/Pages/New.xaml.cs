@@ -257,9 +257,9 @@ namespace SynoVel.Pages
             // 7, so that SelectedValue always hits an item.
             if (App.GetUser().defaultdays == -1 || App.GetUser().defaultdays == 90 ||
                 App.GetUser().defaultdays == 30 || App.GetUser().defaultdays == 7 || App.GetUser().defaultdays == 1)
-                cbDaysAvailable.SelectedValue = App.GetUser().defaultdays;
+                cbDaysAvailable.SelectedValue = App.GetUser().defaultdays.ToString();
             else
-                cbDaysAvailable.SelectedValue = 7;
+                cbDaysAvailable.SelectedValue = "7";
 
             txtTransferPassword.IsEnabled = App.GetUserType() != UserType.Free;
 
@@ -399,7 +399,7 @@ namespace SynoVel.Pages
 
         internal void SetTransfermodeSendToUrl(bool p)
         {
-            btnTransferTypeToggled(spSendToUrl, null);
+            btnTransferTypeToggled(p ? spSendToUrl : spSendToEmail, null);
         }
 
         private void BorderSendToEmail_OnMouseEnter(object sender, MouseEventArgs e)

@@ -158,11 +158,11 @@ namespace SynoVel.Pages
                     App.GetUser(false).defaultdays == 30 || App.GetUser(false).defaultdays == 7 ||
                     App.GetUser(false).defaultdays == 1)
                 {
-                    cbDaysAvailable.SelectedValue = App.GetUser(false).defaultdays;
+                    cbDaysAvailable.SelectedValue = App.GetUser(false).defaultdays.ToString();
                 }
                 else
                 {
-                    cbDaysAvailable.SelectedValue = 7;
+                    cbDaysAvailable.SelectedValue = "7";
                 }
 
                 toggleButtonNotify.IsChecked = App.GetUser(false).defaultnotify;
