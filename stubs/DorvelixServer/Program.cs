@@ -283,6 +283,7 @@ namespace DorvelixServer
                 ["expiredate"] = days < 0 ? 0 : Now() + days * 86400L,
                 ["complete"] = false,
                 ["numberofdownloads"] = 0,
+                ["customfields"] = a["customfields"] ?? new JObject(),
                 ["files"] = new JArray(a["files"].Select(f => new JObject { ["fileid"] = NewId(), ["key"] = NewId(), ["filename"] = f["filename"], ["filesize"] = f["filesize"], ["deleted"] = false }))
             };
             transfers.Add(transfer);
@@ -399,6 +400,7 @@ namespace DorvelixServer
                 ["numberofdownloads"] = transfer["numberofdownloads"],
                 ["permanent"] = (int)transfer["days"] < 0,
                 ["isexpired"] = IsExpired(transfer),
+                ["customfields"] = transfer["customfields"],
                 ["iconletter"] = from.Length > 0 ? from.Substring(0, 1).ToUpperInvariant() : "?",
                 ["iconcolor"] = new[] { "#e57373", "#64b5f6", "#81c784", "#ffb74d", "#ba68c8" }[Math.Abs(from.GetHashCode() % 5)],
                 ["files"] = new JArray(files)

@@ -32,6 +32,8 @@ namespace SynoVel.Pages
 
         protected override StackPanel ItemHolder { get { return spTransfers; } }
 
+        protected override StackPanel DetailsHolder { get { return spDetails; } }
+
         protected override TransferType ItemType { get { return TransferType.Outgoing; } }
 
         protected override List<Transfer> GetTransfersFromServer()

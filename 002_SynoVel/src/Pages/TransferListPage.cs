@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
+using DorvelixPublicCommon;
 using DorvelixPublicCommon.Api.Dto.Entities;
 using log4net;
 using SynoVel.Config;
@@ -9,14 +13,15 @@ using SynoVel.Util;
 namespace SynoVel.Pages
 {
     /// <summary>
-    /// A page that lists the user's transfers from the server as TransferMenuItems: the received
-    /// ones in Inbox, the sent ones in Sent.
+    /// A page that lists the user's transfers from the server as TransferMenuItems, the received
+    /// ones in Inbox and the sent ones in Sent, and shows the details of the selected one.
     /// </summary>
     public class TransferListPage : UserControl
     {
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         protected virtual StackPanel ItemHolder { get { return null; } }
+        protected virtual StackPanel DetailsHolder { get { return null; } }
         protected virtual TransferType ItemType { get { return TransferType.Incoming; } }
 
         protected virtual List<Transfer> GetTransfersFromServer()
@@ -34,12 +39,18 @@ namespace SynoVel.Pages
             ReloadTransfers();
         }
 
+        protected IEnumerable<TransferMenuItem> Items
+        {
+            get { return ItemHolder.Children.OfType<TransferMenuItem>(); }
+        }
+
         /// <summary>
         /// Empties the list and fills it again from the server; a free user has no transfers here.
         /// </summary>
         protected void ReloadTransfers()
         {
             ItemHolder.Children.Clear();
+            DetailsHolder.Children.Clear();
             if (string.IsNullOrEmpty(SynoVelConfig.LoginToken)) return;
             SynoVelUtil.RunTask(() =>
             {
@@ -49,18 +60,85 @@ namespace SynoVel.Pages
                     SynoVelUtil.RunTaskInDispachThread(() =>
                     {
                         ItemHolder.Children.Clear();
-                        foreach (var transfer in transfers)
-                        {
-                            ItemHolder.Children.Insert(0, new TransferMenuItem(transfer, ItemType));
-                        }
+                        AddItems(transfers);
                     });
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     log.Warn("Unable to get the transfers", ex);
                     SynoVelUtil.HandleInvalidLoginTokenException(ex);
                 }
             });
+        }
+
+        /// <summary>
+        /// Adds the transfers that the list doesn't hold yet, the newest at the top.
+        /// </summary>
+        protected void AddItems(IEnumerable<Transfer> transfers)
+        {
+            foreach (var transfer in transfers.Where(t => Items.All(i => i.transfer.id != t.id)).OrderBy(t => t.sentdate))
+            {
+                var item = new TransferMenuItem(transfer, ItemType);
+                item.MouseUp += (sender, e) => Select(item);
+                ItemHolder.Children.Insert(0, item);
+            }
+        }
+
+        private void Select(TransferMenuItem item)
+        {
+            foreach (var other in Items) other.SetSelected(false);
+            item.SetSelected(true);
+            ShowDetails(item, false);
+        }
+
+        /// <summary>
+        /// Shows the transfer as the server has it, with its files; after a file is renamed or
+        /// deleted the transfer is fetched again.
+        /// </summary>
+        private void ShowDetails(TransferMenuItem item, bool refresh)
+        {
+            SynoVelUtil.RunTask(() =>
+            {
+                try
+                {
+                    var transfer = item.GetTransfer(true, refresh);
+                    SynoVelUtil.RunTaskInDispachThread(() => ShowDetails(item, transfer));
+                }
+                catch (Exception ex)
+                {
+                    log.Warn("Unable to get the transfer " + item.transfer.id, ex);
+                    SynoVelUtil.HandleInvalidLoginTokenException(ex);
+                    MessageBoxExtended.Show(ex.Message);
+                }
+            });
+        }
+
+        private void ShowDetails(TransferMenuItem item, Transfer transfer)
+        {
+            DetailsHolder.Children.Clear();
+            AddDetail(ItemType == TransferType.Outgoing ? "To: " + (transfer.to.Any() ? string.Join(", ", transfer.to) : transfer.url) : "From: " + transfer.from);
+            AddDetail("Subject: " + transfer.subject);
+            AddDetail("Sent: " + SynoVelUtil.ToDateTime(transfer.sentdate));
+            AddDetail("Size: " + PublicCommonUtil.BytesToString(transfer.size.GetValueOrDefault()));
+            AddDetail(transfer.message);
+            foreach (var file in transfer.files)
+            {
+                var row = new FileviewRow(file, ItemType == TransferType.Outgoing);
+                row.FileRenamed += (sender, e) => ShowDetails(item, true);
+                row.FileDeleted += (sender, e) => ShowDetails(item, true);
+                DetailsHolder.Children.Add(row);
+            }
+            if (ItemType == TransferType.Incoming)
+            {
+                var download = new DorvelixButton { Text = "Download", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 10, 0, 0) };
+                download.Click += (sender, e) => Main.GetInstance().DownloadTransfer(transfer.id, null, transfer.password, false);
+                DetailsHolder.Children.Add(download);
+            }
+        }
+
+        private void AddDetail(string text)
+        {
+            DetailsHolder.Children.Add(new TextBlock { Text = text, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 6) });
         }
     }
 }

@@ -26,6 +26,8 @@ namespace DorvelixPublicCommon.Api.Dto.Entities
         public string iconletter { get; set; }
         public string password { get; set; }
         public List<File> files { get; set; }
+        /// <summary>The values of the company's custom fields, by label.</summary>
+        public Dictionary<string, string> customfields { get; set; }
     }
 
     public class File
