@@ -124,10 +124,13 @@ internal class ClientState
         transfer.Save();
     }
 
+    /// <summary>Stops the transfer at its next chunk and removes its entry at once.</summary>
     public void Cancel()
     {
         cancelled = true;
         running.Set();
+        var transfer = current;
+        if (transfer != null) OngoingTransferState.Remove(transfer.DorvelixCoreTransferId);
     }
 
     public void StartStatistics(Action<long, long, long, long> callback)

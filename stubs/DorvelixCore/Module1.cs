@@ -142,7 +142,7 @@ public static unsafe class Module1
                     var buffer = new byte[state.ChunkSize()];
                     int read;
                     long offset = 0;
-                    while ((read = stream.Read(buffer, 0, state.ChunkSize())) > 0)
+                    while ((read = stream.Read(buffer, 0, Math.Min(buffer.Length, state.ChunkSize()))) > 0)
                     {
                         var chunk = new byte[read];
                         Array.Copy(buffer, chunk, read);
@@ -201,7 +201,7 @@ public static unsafe class Module1
                         var buffer = new byte[state.ChunkSize()];
                         int read;
                         var watch = Stopwatch.StartNew();
-                        while ((read = input.Read(buffer, 0, state.ChunkSize())) > 0)
+                        while ((read = input.Read(buffer, 0, Math.Min(buffer.Length, state.ChunkSize()))) > 0)
                         {
                             output.Write(buffer, 0, read);
                             done += read;

@@ -1,7 +1,8 @@
 // Stand-in for the Dorvelix service, which can't be had here. An HttpListener server with in-memory
 // state seeded from seed.json (users, companies, contacts). It answers every call that the API
 // client (stubs/DorvelixPublicCommon) and the transfer core (stubs/DorvelixCore) make, serves the
-// web login page of the browser login and the uploader authorize check.
+// web login page of the browser login, a plain page for each other web page the program opens, the
+// company logo (a blank placeholder), the update feed and the uploader authorize check.
 // Start: mono DorvelixServer.exe [url], by default http://localhost:8787/
 using System;
 using System.Collections.Generic;
@@ -72,10 +73,20 @@ namespace DorvelixServer
                 lock (stateLock)
                 {
                     baseUrl = request.Url.GetLeftPart(UriPartial.Authority);
-                    if (path == "/api/file/download")
+                    if (path == "/api/file/download" || path == "/api/file/preview")
                     {
-                        answer = DownloadFile(request.QueryString["fileid"], request.QueryString["key"]);
+                        answer = DownloadFile(request.QueryString["fileid"], request.QueryString["key"], path == "/api/file/download");
                         contentType = "application/octet-stream";
+                    }
+                    else if (companies.Any(c => (string)c["logourl"] == path))
+                    {
+                        answer = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logo.png"));
+                        contentType = "image/png";
+                    }
+                    else if (path == "/downloads/SynoVel/updates.xml")
+                    {
+                        answer = Encoding.UTF8.GetBytes(UpdateFeed());
+                        contentType = "text/xml";
                     }
                     else if (path == "/api/uploader/authorize")
                     {
@@ -90,6 +101,11 @@ namespace DorvelixServer
                     else if (path == "/api/transfer/upload")
                     {
                         answer = Json(UploadChunk(request));
+                    }
+                    else if (!path.StartsWith("/api/"))
+                    {
+                        answer = Encoding.UTF8.GetBytes("<html><body><h1>Dorvelix " + WebUtility.HtmlEncode(path) + "</h1></body></html>");
+                        contentType = "text/html; charset=utf-8";
                     }
                     else
                     {
@@ -233,6 +249,7 @@ namespace DorvelixServer
             if (company == null) throw new ApiError(DorvelixApiStatusCodes.InvalidParameter, "The user belongs to no company.");
             var dto = (JObject)company.DeepClone();
             dto["receivefilesurl"] = baseUrl + company["receivefilesurl"];
+            dto["logourl"] = baseUrl + company["logourl"];
             return dto;
         }
 
@@ -367,7 +384,8 @@ namespace DorvelixServer
             if (!isSender)
             {
                 if (IsExpired(transfer)) throw new ApiError(DorvelixApiStatusCodes.TransferExpired, "The transfer has expired.");
-                if (!string.IsNullOrEmpty((string)transfer["password"]) && (string)transfer["password"] != (string)a["password"]) throw new ApiError(DorvelixApiStatusCodes.TransferPasswordRequired, "The transfer needs its password.");
+                var isRecipient = user != null && IsRecipient(transfer, user);
+                if (!isRecipient && !string.IsNullOrEmpty((string)transfer["password"]) && (string)transfer["password"] != (string)a["password"]) throw new ApiError(DorvelixApiStatusCodes.TransferPasswordRequired, "The transfer needs its password.");
             }
             return TransferDto(transfer);
         }
@@ -383,7 +401,7 @@ namespace DorvelixServer
                 ["md5"] = f["md5"],
                 ["filetypedescription"] = Path.GetExtension((string)f["filename"]).TrimStart('.').ToUpperInvariant() + " file",
                 ["downloadurl"] = baseUrl + "/api/file/download?fileid=" + f["fileid"] + "&key=" + f["key"],
-                ["mediumpreview"] = baseUrl + "/api/file/download?fileid=" + f["fileid"] + "&key=" + f["key"]
+                ["mediumpreview"] = baseUrl + "/api/file/preview?fileid=" + f["fileid"] + "&key=" + f["key"]
             }).ToList();
             return new JObject
             {
@@ -429,12 +447,13 @@ namespace DorvelixServer
             return new JObject();
         }
 
-        byte[] DownloadFile(string fileId, string key)
+        /// <summary>A file's bytes; a download counts, a preview doesn't.</summary>
+        byte[] DownloadFile(string fileId, string key, bool count)
         {
             var transfer = transfers.FirstOrDefault(t => t["files"].Any(f => (string)f["fileid"] == fileId && (string)f["key"] == key && !(bool)f["deleted"]));
             if (transfer == null) throw new ApiError(DorvelixApiStatusCodes.FileNotFound, "The file was not found.");
             if (IsExpired(transfer)) throw new ApiError(DorvelixApiStatusCodes.TransferExpired, "The transfer has expired.");
-            transfer["numberofdownloads"] = (int)transfer["numberofdownloads"] + 1;
+            if (count) transfer["numberofdownloads"] = (int)transfer["numberofdownloads"] + 1;
             return fileData[fileId];
         }
 
@@ -472,6 +491,16 @@ namespace DorvelixServer
                    "<input type=\"hidden\" name=\"returnurl\" value=\"" + WebUtility.HtmlEncode(returnUrl) + "\"/>" +
                    "<p>Email <input name=\"email\"/></p><p>Password <input type=\"password\" name=\"password\"/></p>" +
                    "<p><input type=\"submit\" value=\"Log in\"/></p></form></body></html>";
+        }
+
+        string UpdateFeed()
+        {
+            var update = seed["update"];
+            return new System.Xml.Linq.XElement("Settings",
+                new System.Xml.Linq.XElement("NewestVersion", (string)update["newestversion"]),
+                new System.Xml.Linq.XElement("DownloadUrl", (string)update["downloadurl"]),
+                new System.Xml.Linq.XElement("NewestAutoUpdateVersion", (string)update["newestautoupdateversion"]),
+                new System.Xml.Linq.XElement("AutoUpdateDownloadUrl", (string)update["autoupdatedownloadurl"])).ToString();
         }
 
         string TransferPage(string id)

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Dorvelix;
 using DorvelixPublicCommon.Api;
+using SynoVel.Util;
 using Xunit;
 
 namespace SynoVel.Tests
@@ -34,22 +35,27 @@ namespace SynoVel.Tests
 
         private static string InitializeUpload(string password, params string[] paths)
         {
-            return SolnoTia.InitializeUpload("", paths.ToDictionary(p => p, Path.GetFileName), "", "", "Test files", "", false, false, 7, password, "localhost");
+            return InitializeUpload("", "", password, paths);
+        }
+
+        private static string InitializeUpload(string loginToken, string to, string password, params string[] paths)
+        {
+            return SolnoTia.InitializeUpload(loginToken, paths.ToDictionary(p => p, Path.GetFileName), to, "", "Test files", "", false, false, 7, password, "localhost");
         }
 
         /// <summary>Starts an upload; the task ends with the link, or with the error the core reported.</summary>
-        private static Task<string> Upload(SolnoTia core, string id, ManualResetEventSlim progressed = null)
+        private static Task<string> Upload(SolnoTia core, string id, ManualResetEventSlim progressed = null, string loginToken = "")
         {
             var result = new TaskCompletionSource<string>();
-            core.UploadTransferAsync("", id, (done, total, micro, eff, cur, packet, rate, udp, op) => { if (progressed != null) progressed.Set(); },
+            core.UploadTransferAsync(loginToken, id, (done, total, micro, eff, cur, packet, rate, udp, op) => { if (progressed != null) progressed.Set(); },
                 (transferId, url) => result.TrySetResult(url), ex => result.TrySetException(ex));
             return result.Task;
         }
 
-        private static Task<bool> Download(string id)
+        private static Task<bool> Download(string id, SolnoTia core = null, string loginToken = "")
         {
             var result = new TaskCompletionSource<bool>();
-            new SolnoTia("test").DownloadTransferAsync("", id, (done, total, micro, eff, cur, packet, rate, udp, op) => { },
+            (core ?? new SolnoTia("test")).DownloadTransferAsync(loginToken, id, (done, total, micro, eff, cur, packet, rate, udp, op) => { },
                 () => result.TrySetResult(true), ex => result.TrySetException(ex));
             return result.Task;
         }
@@ -79,12 +85,40 @@ namespace SynoVel.Tests
         }
 
         [Fact]
-        public void DownloadWithoutThePasswordReportsStatus4002()
+        public void DownloadWithoutThePasswordReportsStatus4002AndCancelRemovesItsEntry()
         {
             var url = Upload(new SolnoTia("test"), InitializeUpload("secret", WriteFile(NewFolder(), "c.bin", 100))).Result;
             var downloadId = SolnoTia.InitializeDownload("", IdOf(url), new List<string>(), NewFolder(), null, null, "localhost");
-            var error = Assert.Throws<AggregateException>(() => Download(downloadId).Wait(Timeout)).InnerException;
+            var core = new SolnoTia("test");
+            var error = Assert.Throws<AggregateException>(() => Download(downloadId, core).Wait(Timeout)).InnerException;
             Assert.Equal(4002, (int)((DorvelixApiException)error).Status);
+            core.CancelTransfer();
+            Assert.DoesNotContain(SolnoTia.GetOngoingTransfers(), t => t.DorvelixCoreTransferId == downloadId);
+        }
+
+        [Fact]
+        public void RecipientDownloadsAPasswordTransferWithoutThePassword()
+        {
+            var sender = new Authenticator().Login("pro@example.com", "pro-password").logintoken;
+            var recipient = new Authenticator().Login("business@example.com", "business-password").logintoken;
+            var path = WriteFile(NewFolder(), "h.bin", 500);
+            var url = Upload(new SolnoTia("test"), InitializeUpload(sender, "business@example.com", "secret", path), null, sender).Result;
+            var target = NewFolder();
+            var downloadId = SolnoTia.InitializeDownload(recipient, IdOf(url), new List<string>(), target, null, null, "localhost");
+            Assert.True(Download(downloadId, null, recipient).Wait(Timeout));
+            Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Path.Combine(target, "h.bin")));
+        }
+
+        [Fact]
+        public void LimitRemovedDuringAFileLetsTheUploadComplete()
+        {
+            var progressed = new ManualResetEventSlim();
+            var core = new SolnoTia("test");
+            core.SetUploadLimit(20000);
+            var upload = Upload(core, InitializeUpload("", WriteFile(NewFolder(), "i.bin", 100000)), progressed);
+            Assert.True(progressed.Wait(Timeout));
+            core.SetUploadLimit(0);
+            Assert.True(upload.Wait(Timeout));
         }
 
         [Fact]
