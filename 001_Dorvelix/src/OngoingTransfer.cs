@@ -20,5 +20,6 @@ namespace Dorvelix
         public Dictionary<string, string> Files { get; set; }
         public string DownloadPathOnDisk { get; set; }
         public string DownloadUrl { get; set; }
+        public string ServerTransferId { get; set; }
     }
 }

@@ -34,15 +34,16 @@ namespace SynoVel.Tests
         }
 
         [Fact]
-        public void OnlyTransfersSinceTheStartTimeThatAreNeitherDownloadedNorCancelledAreSelected()
+        public void OnlyTransfersSinceTheStartTimeThatAreNeitherExpiredDownloadedNorCancelledAreSelected()
         {
             Transfer old = new Transfer { id = Guid.NewGuid().ToString("N"), sentdate = 100 };
             Transfer downloaded = new Transfer { id = Guid.NewGuid().ToString("N"), sentdate = 300 };
             Transfer cancelled = new Transfer { id = Guid.NewGuid().ToString("N"), sentdate = 300 };
             Transfer fresh = new Transfer { id = Guid.NewGuid().ToString("N"), sentdate = 200 };
+            Transfer expired = new Transfer { id = Guid.NewGuid().ToString("N"), sentdate = 300, isexpired = true };
             SynoVelConfig.AddToListOfDownloadedTransfers(downloaded.id);
             SynoVelConfig.AddToListOfCancelledTransfers(cancelled.id);
-            var received = new[] { old, downloaded, cancelled, fresh };
+            var received = new[] { old, downloaded, cancelled, fresh, expired };
 
             Assert.Equal(new[] { fresh }, AutoDownloadRules.SelectTransfersToDownload(received, 200));
             Assert.Equal(new[] { old, fresh }, AutoDownloadRules.SelectTransfersToDownload(received, 0));

@@ -37,6 +37,7 @@ namespace SynoVel.Controls
         private IncomingTransferTypeEnum IncomingTransferType;
 
         public string filemailCoreTransferId;
+        public string serverTransferId;
 
         private SentOrReceivedTransferEnum sentOrReceived;
 
@@ -55,6 +56,7 @@ namespace SynoVel.Controls
             sentOrReceived = _sentOrReceived;
 
             TotalTransferSize = transfer.size.Value;
+            serverTransferId = transfer.id;
             try
             {
                 filemailCoreTransferId = Dorvelix.SolnoTia.InitializeDownload(SynoVelConfig.LoginToken, transfer.id, new List<string>(), _savePathOnDisk, _trackId, _password, SynoVelConfig.Environment);
@@ -81,6 +83,7 @@ namespace SynoVel.Controls
             InitializeComponent();
             IncomingTransferType = IncomingTransferTypeEnum.ResumedTransfer;
             filemailCoreTransferId = ot.DorvelixCoreTransferId;
+            serverTransferId = ot.ServerTransferId;
             TotalTransferSize = ot.TotalTransferSize;
             savePathOnDisk = ot.DownloadPathOnDisk;
             // This text is overwritten by PopulateData below, which always shows 0 bytes done.
@@ -250,8 +253,16 @@ namespace SynoVel.Controls
                 MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 // The core is cancelled before the control is removed from the transfers page, so
-                // no further callbacks drive the download.
-                CoreDownloader.CancelTransfer();
+                // no further callbacks drive the download. An idle download was never given to this
+                // downloader, so its stored ongoing-transfer entry is removed instead.
+                if (TransferStatus == TransferStatusEnum.Idle)
+                {
+                    Dorvelix.SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
+                }
+                else
+                {
+                    CoreDownloader.CancelTransfer();
+                }
                 TransfersPage.GetInstance().RemoveTransfer(this);
                 SetStatus(TransferStatusEnum.Cancelled);
             }

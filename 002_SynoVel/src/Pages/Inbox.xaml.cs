@@ -14,9 +14,9 @@ using SynoVel.Util;
 namespace SynoVel.Pages
 {
     /// <summary>
-    /// The transfers the user has received. With the automatic download on (Settings), new
-    /// received transfers are downloaded on the Transfers page into the configured folder, and
-    /// each item's status follows its download.
+    /// The transfers the user has received, looked for every 30 seconds. With the automatic
+    /// download on (Settings), new received transfers are downloaded on the Transfers page into
+    /// the configured folder, and each item's status follows its download.
     /// </summary>
     public partial class Inbox : TransferListPage
     {
@@ -52,29 +52,37 @@ namespace SynoVel.Pages
         }
 
         /// <summary>
-        /// For a Business user or higher with the automatic download on: fetches the received
-        /// transfers (the company's, for an admin who chose all users) and starts a download for
-        /// each new one.
+        /// For a logged-in user who has the Inbox: fetches the received transfers and adds the new
+        /// ones to the list. For a Business user or higher with the automatic download on, the
+        /// company's are fetched for an admin who chose all users, and a download is started for
+        /// each new one, or a download already on the Transfers page is followed.
         /// </summary>
         private void LookForNewTransfers()
         {
             try
             {
-                if (!SynoVelConfig.AutoDownloadEnabled || App.GetUserType() < UserType.Business) return;
-                var forAllUsers = SynoVelConfig.AutoDownloadGetForAllUsers && App.GetUserType() == UserType.BusinessAdmin;
+                if (string.IsNullOrEmpty(SynoVelConfig.LoginToken) || App.GetUserType() < UserType.Pro2) return;
+                var autoDownload = SynoVelConfig.AutoDownloadEnabled && App.GetUserType() >= UserType.Business;
+                var forAllUsers = autoDownload && SynoVelConfig.AutoDownloadGetForAllUsers && App.GetUserType() == UserType.BusinessAdmin;
                 var received = forAllUsers
                     ? ApiCompanyTransfersReceivedGet.Invoke(SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment()).transfers
                     : GetTransfersFromServer();
                 SynoVelConfig.LastTimeApiTransferReceivedGet = DateTime.Now;
                 SynoVelConfig.SaveSettingsThreadSafe();
-                var toDownload = AutoDownloadRules.SelectTransfersToDownload(received, SynoVelConfig.AutoDownloadStartTime);
-                var customFields = App.GetCompany().customfields;
+                var toDownload = autoDownload ? AutoDownloadRules.SelectTransfersToDownload(received, SynoVelConfig.AutoDownloadStartTime) : new List<Transfer>();
+                var customFields = autoDownload ? App.GetCompany().customfields : null;
                 SynoVelUtil.RunTaskInDispachThread(() =>
                 {
                     AddItems(received);
                     var newTransfers = toDownload.Where(t => !downloads.ContainsKey(t.id)).ToList();
                     foreach (var transfer in newTransfers)
                     {
+                        var onTransfersPage = TransfersPage.GetInstance().transferHolder.Children.OfType<IncomingTransfer>().FirstOrDefault(d => d.serverTransferId == transfer.id);
+                        if (onTransfersPage != null)
+                        {
+                            downloads[transfer.id] = onTransfersPage;
+                            continue;
+                        }
                         var folder = AutoDownloadRules.GetDownloadFolder(SynoVelConfig.AutoDownloadPath, SynoVelConfig.AutoDownloadFolderStructure, transfer, customFields);
                         log.Info("Downloading transfer " + transfer.id + " automatically to " + folder);
                         var download = new IncomingTransfer(transfer, null, null, folder, SentOrReceivedTransferEnum.Received);
@@ -112,10 +120,22 @@ namespace SynoVel.Pages
                 }
                 var item = Items.FirstOrDefault(i => i.transfer.id == download.Key);
                 if (item == null) continue;
-                item.TransferStatus = status == TransferStatusEnum.Complete ? TransferMenuItem.ReceivedTransferStatus.Complete
-                    : status == TransferStatusEnum.Cancelled ? TransferMenuItem.ReceivedTransferStatus.Cancelled
-                    : status == TransferStatusEnum.Transferring || status == TransferStatusEnum.Paused ? TransferMenuItem.ReceivedTransferStatus.Downloading
-                    : TransferMenuItem.ReceivedTransferStatus.WaitingToBeDownloaded;
+                if (status == TransferStatusEnum.Complete)
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.Complete;
+                }
+                else if (status == TransferStatusEnum.Cancelled)
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.Cancelled;
+                }
+                else if (status == TransferStatusEnum.Transferring || status == TransferStatusEnum.Paused)
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.Downloading;
+                }
+                else
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.WaitingToBeDownloaded;
+                }
                 if (item.TransferStatus == TransferMenuItem.ReceivedTransferStatus.Downloading)
                 {
                     item.SetProgressBarProgress(download.Value.circleProgressControl.Progress * 100);

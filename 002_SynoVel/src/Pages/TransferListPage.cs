@@ -80,6 +80,14 @@ namespace SynoVel.Pages
             {
                 var item = new TransferMenuItem(transfer, ItemType);
                 item.MouseUp += (sender, e) => Select(item);
+                if (ItemType == TransferType.Incoming && SynoVelConfig.IsTransferAlreadyDownloaded(transfer.id))
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.Complete;
+                }
+                else if (ItemType == TransferType.Incoming && SynoVelConfig.IsTransferAlreadyCancelled(transfer.id))
+                {
+                    item.TransferStatus = TransferMenuItem.ReceivedTransferStatus.Cancelled;
+                }
                 ItemHolder.Children.Insert(0, item);
             }
         }
@@ -92,8 +100,8 @@ namespace SynoVel.Pages
         }
 
         /// <summary>
-        /// Shows the transfer as the server has it, with its files; after a file is renamed or
-        /// deleted the transfer is fetched again.
+        /// Shows the transfer as the server has it, with its files; after a file is renamed the
+        /// transfer is fetched again.
         /// </summary>
         private void ShowDetails(TransferMenuItem item, bool refresh)
         {
@@ -116,7 +124,18 @@ namespace SynoVel.Pages
         private void ShowDetails(TransferMenuItem item, Transfer transfer)
         {
             DetailsHolder.Children.Clear();
-            AddDetail(ItemType == TransferType.Outgoing ? "To: " + (transfer.to.Any() ? string.Join(", ", transfer.to) : transfer.url) : "From: " + transfer.from);
+            if (ItemType != TransferType.Outgoing)
+            {
+                AddDetail("From: " + transfer.from);
+            }
+            else if (transfer.to.Any())
+            {
+                AddDetail("To: " + string.Join(", ", transfer.to));
+            }
+            else
+            {
+                AddDetail("To: " + transfer.url);
+            }
             AddDetail("Subject: " + transfer.subject);
             AddDetail("Sent: " + SynoVelUtil.ToDateTime(transfer.sentdate));
             AddDetail("Size: " + PublicCommonUtil.BytesToString(transfer.size.GetValueOrDefault()));
@@ -125,7 +144,9 @@ namespace SynoVel.Pages
             {
                 var row = new FileviewRow(file, ItemType == TransferType.Outgoing);
                 row.FileRenamed += (sender, e) => ShowDetails(item, true);
-                row.FileDeleted += (sender, e) => ShowDetails(item, true);
+                // FileDeleted is raised before the server has deleted the file, so the row just
+                // leaves the view.
+                row.FileDeleted += (sender, e) => DetailsHolder.Children.Remove(row);
                 DetailsHolder.Children.Add(row);
             }
             if (ItemType == TransferType.Incoming)

@@ -16,11 +16,11 @@ namespace SynoVel.Util
     {
         /// <summary>
         /// The transfers sent at or after the start time (Unix time; 0 means all) that are neither
-        /// downloaded nor cancelled already.
+        /// expired nor downloaded or cancelled already.
         /// </summary>
         public static List<Transfer> SelectTransfersToDownload(IEnumerable<Transfer> received, long startTime)
         {
-            return received.Where(t => t.sentdate >= startTime && !SynoVelConfig.IsTransferAlreadyDownloaded(t.id) && !SynoVelConfig.IsTransferAlreadyCancelled(t.id)).ToList();
+            return received.Where(t => t.sentdate >= startTime && !t.isexpired && !SynoVelConfig.IsTransferAlreadyDownloaded(t.id) && !SynoVelConfig.IsTransferAlreadyCancelled(t.id)).ToList();
         }
 
         /// <summary>

@@ -20,14 +20,15 @@ namespace SynoVel.Util
         }
 
         /// <summary>
-        /// Listens on a free loopback port, opens the login page with that address, and waits
+        /// Listens on a free loopback port (as localhost, where Windows lets a user without
+        /// administrator rights listen), opens the login page with that address, and waits
         /// until the page hands back the token. The browser is answered, then the listening stops.
         /// </summary>
         internal static string OpenBrowserWithDorvelixLogin(Action<string> openBrowser)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            var returnUrl = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            var returnUrl = "http://localhost:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
             port.Stop();
 
             string token = null;

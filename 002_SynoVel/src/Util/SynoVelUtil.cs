@@ -97,6 +97,10 @@ namespace SynoVel.Util
             RunTaskInDispachThread(() =>
             {
                 Main.GetInstance().InitializeUIAccordingToUser();
+                if (Application.Current.Windows.OfType<Login>().Any())
+                {
+                    return;
+                }
                 Main.GetInstance().ShowModalBackground(true);
                 new Login { Owner = Main.GetInstance() }.ShowDialog();
             });
@@ -125,15 +129,22 @@ namespace SynoVel.Util
         /// </summary>
         public static void SendLogfilesToDorvelix()
         {
-            foreach (var appender in LogManager.GetRepository().GetAppenders().OfType<FileAppender>())
+            try
             {
-                string content;
-                using (var stream = new FileStream(appender.File, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                using (var reader = new StreamReader(stream))
+                foreach (var appender in LogManager.GetRepository().GetAppenders().OfType<FileAppender>())
                 {
-                    content = reader.ReadToEnd();
+                    string content;
+                    using (var stream = new FileStream(appender.File, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (var reader = new StreamReader(stream))
+                    {
+                        content = reader.ReadToEnd();
+                    }
+                    ApiLogsSend.Invoke(SynoVelConfig.LoginToken, Path.GetFileName(appender.File), content, false, GetCurrentEnvironment());
                 }
-                ApiLogsSend.Invoke(SynoVelConfig.LoginToken, Path.GetFileName(appender.File), content, false, GetCurrentEnvironment());
+            }
+            catch (Exception ex)
+            {
+                log.Error("The log files could not be sent", ex);
             }
         }
 

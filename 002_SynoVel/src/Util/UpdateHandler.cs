@@ -11,6 +11,18 @@ namespace SynoVel.Util
     {
         static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
+        /// <summary>
+        /// The update feed; with DORVELIX_SERVER_URL set, the one that server serves.
+        /// </summary>
+        internal static string FeedUrl
+        {
+            get
+            {
+                var serverUrl = Environment.GetEnvironmentVariable("DORVELIX_SERVER_URL");
+                return (string.IsNullOrEmpty(serverUrl) ? "http://downloads.example" : serverUrl.TrimEnd('/')) + "/downloads/SynoVel/updates.xml";
+            }
+        }
+
         internal static void DoUpdate()
         {
             log.Info("Attempting update");
@@ -26,14 +38,14 @@ namespace SynoVel.Util
 
         internal static double NewestVersionAvailable()
         {
-            var doc = System.Xml.Linq.XDocument.Load("http://downloads.example/downloads/SynoVel/updates.xml");
+            var doc = System.Xml.Linq.XDocument.Load(FeedUrl);
             var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return double.Parse(doc.Element("Settings").Element("NewestVersion").Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         internal static string UpdateUrl()
         {
-            var doc = System.Xml.Linq.XDocument.Load("http://downloads.example/downloads/SynoVel/updates.xml");
+            var doc = System.Xml.Linq.XDocument.Load(FeedUrl);
             var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return doc.Element("Settings").Element("DownloadUrl").Value;
         }

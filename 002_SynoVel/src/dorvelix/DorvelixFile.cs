@@ -44,8 +44,11 @@ namespace SynoVel.dorvelix
 
         private void Refresh()
         {
-            FilesOnDisk = Directory.Exists(Path) ? Directory.GetFiles(Path, "*", SearchOption.AllDirectories).ToList() : new List<string> { Path };
-            Size = FilesOnDisk.Sum(f => new FileInfo(f).Length);
+            var listed = Directory.Exists(Path) ? Directory.GetFiles(Path, "*", SearchOption.AllDirectories).ToList() : new List<string> { Path };
+            // A file that is gone since the listing is left out; Exists keeps the size it read.
+            var files = listed.Select(f => new FileInfo(f)).Where(f => f.Exists).ToList();
+            FilesOnDisk = files.Select(f => f.FullName).ToList();
+            Size = files.Sum(f => f.Length);
         }
 
         /// <summary>
