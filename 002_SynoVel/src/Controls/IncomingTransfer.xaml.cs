@@ -40,6 +40,7 @@ namespace SynoVel.Controls
         public string serverTransferId;
 
         private SentOrReceivedTransferEnum sentOrReceived;
+        private bool coreStarted;
 
         /// <summary>
         /// Sets up a transfer that has never been started. The core download is initialised here
@@ -86,7 +87,9 @@ namespace SynoVel.Controls
             serverTransferId = ot.ServerTransferId;
             TotalTransferSize = ot.TotalTransferSize;
             savePathOnDisk = ot.DownloadPathOnDisk;
-            // This text is overwritten by PopulateData below, which always shows 0 bytes done.
+            sentOrReceived = SentOrReceivedTransferEnum.Received;
+
+            PopulateData(ot.To, ot.From, ot.Subject, ot.Message, ot.Files, ot.TotalTransferSize, ot.DownloadUrl);
             lblProgressText.Content = PublicCommonUtil.BytesToString(ot.BytesTransferred) + " of " + PublicCommonUtil.BytesToString(ot.TotalTransferSize) + " done";
 
             // A resumed transfer that was paused before is shown as paused, and the core is told
@@ -95,8 +98,6 @@ namespace SynoVel.Controls
             {
                 SetPaused(true);
             }
-
-            PopulateData(ot.To, ot.From, ot.Subject, ot.Message, ot.Files, ot.TotalTransferSize, ot.DownloadUrl);
         }
 
         /// <summary>
@@ -227,9 +228,9 @@ namespace SynoVel.Controls
 
         private void ButtonResume_Click(object sender, RoutedEventArgs e)
         {
-            // Idle and Stopped transfers have no running download, so a new one is started. A
-            // paused transfer only needs the core resumed.
-            if (TransferStatus == TransferStatusEnum.Idle || TransferStatus == TransferStatusEnum.Stopped)
+            // Idle and Stopped transfers, and a restored paused one, have no running download, so
+            // a new one is started. A paused transfer only needs the core resumed.
+            if (TransferStatus == TransferStatusEnum.Idle || TransferStatus == TransferStatusEnum.Stopped || !coreStarted)
             {
                 SetStatus(TransferStatusEnum.Transferring);
                 StartIdleTransfer();
@@ -255,7 +256,7 @@ namespace SynoVel.Controls
                 // The core is cancelled before the control is removed from the transfers page, so
                 // no further callbacks drive the download. An idle download was never given to this
                 // downloader, so its stored ongoing-transfer entry is removed instead.
-                if (TransferStatus == TransferStatusEnum.Idle)
+                if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
                 {
                     Dorvelix.SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
                 }
@@ -281,6 +282,7 @@ namespace SynoVel.Controls
         public override void StartIdleTransfer()
         {
             bool firstTimeExecuted = false;
+            coreStarted = true;
             SetStatus(TransferStatusEnum.Transferring);
             this.CoreDownloader.DownloadTransferAsync(SynoVelConfig.LoginToken, filemailCoreTransferId, delegate (long bytesUploaded, long totalBytes, double microsecondsToUsePerPackage, double totalBandwidthEfficiency, double currentBandwidthEfficiency, int packetSize, long bytePerSecond, bool udpAccelerationEnabled, string operation)
             {
@@ -355,7 +357,6 @@ namespace SynoVel.Controls
                                 this.lblProgressText.Content = PublicCommonUtil.BytesToString(bytesUploaded) + " uploaded";
                             }
                         }
-                        SetStatus(TransferStatusEnum.Transferring);
                     });
             }, delegate
             {
@@ -382,8 +383,8 @@ namespace SynoVel.Controls
                 log.Warn("Exception occured in FilemailUdpCore", ex);
                 SynoVelUtil.RunTaskInDispachThread(() =>
                 {
-                    // An API exception first shows its own message box. It then also falls through
-                    // to the generic message below, so the user can see two boxes.
+                    // An API exception shows its own message box; any other error shows one box
+                    // of its own.
                     if (ex is DorvelixApiException)
                     {
                         var apiException = ex as DorvelixApiException;
@@ -399,7 +400,7 @@ namespace SynoVel.Controls
                             System.Windows.Forms.MessageBox.Show("Error: " + apiException.DorvelixErrorMessage);
                         }
                     }
-                    if (ex.Message.Contains("Not enough free space"))
+                    else if (ex.Message.Contains("Not enough free space"))
                     {
                         MessageBoxExtended.Show("Not enough free space to save transfer to " + savePathOnDisk);
                         SetStatus(TransferStatusEnum.Stopped);

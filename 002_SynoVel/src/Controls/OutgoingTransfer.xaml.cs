@@ -19,6 +19,7 @@ namespace SynoVel.Controls
         private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         private bool udpAccelerationEnabled = false;
+        private bool coreStarted;
         public ColorManager ColorManager { get { return ColorManager.Instance; } }
         private long TotalBytes;
         private SolnoTia Uploader = new SolnoTia(SynoVelConfig.GetVersionString());
@@ -39,6 +40,7 @@ namespace SynoVel.Controls
             OutgoingTransferType = OutgoingTransferTypeEnum.ResumedTransfer;
             filemailCoreTransferId = ot.DorvelixCoreTransferId;
 
+            PopulateData(ot.To, ot.From, ot.Subject, ot.Message, ot.Files, ot.TotalTransferSize);
             lblProgressText.Content = PublicCommonUtil.BytesToString(ot.BytesTransferred) + " of " + PublicCommonUtil.BytesToString(ot.TotalTransferSize) + " done";
             // Progress is a fraction from 0 to 1.
             circleProgressControl.Progress = ((double)ot.BytesTransferred) / ot.TotalTransferSize;
@@ -49,7 +51,6 @@ namespace SynoVel.Controls
             {
                 SetPaused(true);
             }
-            PopulateData(ot.To, ot.From, ot.Subject, ot.Message, ot.Files, ot.TotalTransferSize);
         }
 
         public OutgoingTransfer(List<string> _toEmailAddresses, string _from, string _subject, string _message, int _days, bool _notify, bool _confirmation, string _transferPassword, Dictionary<string, string> _files, long _totalBytes)
@@ -293,6 +294,7 @@ namespace SynoVel.Controls
 
         private void UploadTransfer()
         {
+            coreStarted = true;
             SetStatus(TransferStatusEnum.Transferring);
             bool firstTimeExecuted = false;
             try
@@ -382,8 +384,6 @@ namespace SynoVel.Controls
 
 
                                 }
-                                // Every progress callback sets the status back to Transferring.
-                                SetStatus(TransferStatusEnum.Transferring);
                             }, System.Windows.Threading.DispatcherPriority.Background);
                         },
                         (id, url) =>
@@ -475,9 +475,9 @@ namespace SynoVel.Controls
 
         internal void CancelTransfer()
         {
-            // An idle transfer was never started by this uploader, so its stored ongoing-transfer
-            // entry is removed instead of cancelling an active upload.
-            if (TransferStatus == TransferStatusEnum.Idle)
+            // An idle transfer, or a restored paused one, was never started by this uploader, so
+            // its stored ongoing-transfer entry is removed instead of cancelling an active upload.
+            if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
             {
                 SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
             }
@@ -515,9 +515,9 @@ namespace SynoVel.Controls
 
         private void ButtonResume_Click(object sender, MouseButtonEventArgs e)
         {
-            // The same button starts an idle transfer and resumes a paused one. Either way the
-            // status ends as Transferring.
-            if (TransferStatus == TransferStatusEnum.Idle)
+            // The same button starts an idle transfer (or a restored paused one) and resumes a
+            // paused one. Either way the status ends as Transferring.
+            if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
             {
                 StartIdleTransfer();
             }
