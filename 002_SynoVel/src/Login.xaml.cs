@@ -216,15 +216,15 @@ namespace SynoVel
 
                 pbWaiting.Visibility = Visibility.Visible;
 
-                // Reset request runs off the UI thread; afterwards the buttons are re-enabled but
-                // the window stays in reset mode.
+                // Reset request runs off the UI thread; afterwards the buttons are re-enabled and
+                // the window returns to login mode.
                 SynoVelUtil.RunTask(new Action(() =>
                 {
                     ApiUserResetPassword.Invoke(email, false, SynoVelUtil.GetCurrentEnvironment());
 
                     SynoVelUtil.RunTaskInDispachThread(new Action(() =>
                     {
-                        pbWaiting.Visibility = Visibility.Collapsed;
+                        InitializeLoginWindow();
                         btnCancelPasswordReset.IsEnabled = true;
                         btnLogin.IsEnabled = true;
                     }));

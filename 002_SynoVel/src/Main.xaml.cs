@@ -197,9 +197,9 @@ namespace SynoVel
                         {
                             SynoVelUtil.RunTaskInDispachThread(() =>
                             {
-                                // Formatted with four decimals in the current culture, e.g. 2.5
-                                // shows as "2.5000" where '.' is the decimal separator.
-                                SetTaskbarMessageNoTimeout("A new version of SynoVel (" + newestVersionAvailable.ToString("0.0000").ToString(CultureInfo.InvariantCulture) + ") is available - restart in order to update", false);
+                                // Formatted with four decimals in the invariant culture, e.g. 2.5
+                                // shows as "2.5000" whatever the user's decimal separator.
+                                SetTaskbarMessageNoTimeout("A new version of SynoVel (" + newestVersionAvailable.ToString("0.0000", CultureInfo.InvariantCulture) + ") is available - restart in order to update", false);
                             });
 
                         }
@@ -361,6 +361,7 @@ namespace SynoVel
 
                 SetAutoDownloaderIcon();
                 SetupMenuItemsOnLeftSide();
+                CheckIfKioskMode();
                 SetupGravatarAndCompanyLogo();
                 ShowNew();
                 pageNew.InitializeUIAccordingToUser();
@@ -574,7 +575,7 @@ namespace SynoVel
                         return;
                     }
 
-                    var msg = "Unable to start download - could not get transfer " + trackId;
+                    var msg = "Unable to start download - could not get transfer " + (transferId ?? trackId);
                     log.Warn(msg);
                     MessageBoxExtended.Show(msg);
                 }
@@ -639,11 +640,7 @@ namespace SynoVel
             mniSendLogfiles.Text = "Send logfiles to Dorvelix support";
             mniSendLogfiles.Click += delegate (object sender, EventArgs args)
             {
-                if (SynoVelConfig.AutomaticallySubmitErrorLogs)
-                {
-                    SynoVelUtil.SendLogfilesToDorvelix();
-                }
-                MessageBoxExtended.Show(GetWindow(this), "Logfiles were successfully sent to Dorvelix.com!", "SynoVel", MessageBoxButton.OK);
+                MessageBoxExtended.Show(GetWindow(this), SynoVelUtil.SendLogfilesToDorvelix() ? "Logfiles were successfully sent to Dorvelix.com!" : "Logfiles could not be sent.", "SynoVel", MessageBoxButton.OK);
             };
             notifyIconContextMenu.MenuItems.Add(mniSendLogfiles);
 
@@ -1365,6 +1362,7 @@ namespace SynoVel
             {
                 btnDownloadTransferCancel(null, null);
             }
+            enterPressedStartDownload(sender, e);
         }
 
         void Main_OnDrop(object sender, DragEventArgs e)

@@ -384,7 +384,8 @@ namespace DorvelixServer
             if (!isSender)
             {
                 if (IsExpired(transfer)) throw new ApiError(DorvelixApiStatusCodes.TransferExpired, "The transfer has expired.");
-                var isRecipient = user != null && IsRecipient(transfer, user);
+                // A company administrator gets, as a recipient, the transfers that the company list gives them.
+                var isRecipient = user != null && (IsRecipient(transfer, user) || IsCompanyReceived(transfer, user));
                 if (!isRecipient && !string.IsNullOrEmpty((string)transfer["password"]) && (string)transfer["password"] != (string)a["password"]) throw new ApiError(DorvelixApiStatusCodes.TransferPasswordRequired, "The transfer needs its password.");
             }
             return TransferDto(transfer);
@@ -433,8 +434,13 @@ namespace DorvelixServer
         JObject CompanyTransfersReceived(JObject user)
         {
             if ((string)user["usertype"] != "BusinessAdmin") throw new ApiError(DorvelixApiStatusCodes.TransferDenied, "Only a company administrator can see the company's transfers.");
-            var members = users.Cast<JObject>().Where(u => (string)u["companyid"] == (string)user["companyid"]).ToList();
-            return TransferList(user, t => members.Any(m => IsRecipient(t, m)));
+            return TransferList(user, t => IsCompanyReceived(t, user));
+        }
+
+        /// <summary>True when the administrator's company list holds the transfer: a member of the company received it.</summary>
+        bool IsCompanyReceived(JObject transfer, JObject admin)
+        {
+            return (string)admin["usertype"] == "BusinessAdmin" && users.Cast<JObject>().Any(u => (string)u["companyid"] == (string)admin["companyid"] && IsRecipient(transfer, u));
         }
 
         JObject ChangeFile(JObject user, JObject a, bool delete)

@@ -61,6 +61,7 @@ namespace SynoVel.Controls {
                 // The local file object takes the new name before the service call, so it keeps
                 // that name even if the rename fails.
                 file.filename = newFilename; // remember new user filename
+                tmpTextWhenFocusWasGained = newFilename;
                 faSpinner.Visibility = Visibility.Visible;
                 tbFilename.Text = newFilename;
 
@@ -130,7 +131,7 @@ namespace SynoVel.Controls {
             if (e.Key == Key.Return) {
                 // Enter triggers the rename directly with null event args, and losing focus
                 // afterwards calls it again; that second call finds the text equal to the baseline
-                // only if the baseline has been refreshed.
+                // that RenameFile refreshed.
                 RenameFile(sender, null);
             }
         }

@@ -170,11 +170,9 @@ namespace SynoVel.Pages
             }
             catch (Exception win32Exception)
             {
-                log.Warn("Win32Exception occured when opening file/folder - clearing Settings->LastFileBrowsePath ",
+                log.Warn("Win32Exception occured when opening file/folder - clearing Settings->LastDirectoryBrowsePath ",
                     win32Exception);
-                // The folder dialog clears LastFileBrowsePath as well, not
-                // LastDirectoryBrowsePath.
-                SynoVelConfig.LastFileBrowsePath = "";
+                SynoVelConfig.LastDirectoryBrowsePath = "";
                 SynoVelConfig.SaveSettingsThreadSafe();
             }
         }
@@ -211,6 +209,7 @@ namespace SynoVel.Pages
         private void btnSend_Click(object sender, RoutedEventArgs e)
         {
             tbEmailMessage.Focus();
+            autoComplete.GetLastTag()?.DoAutocomplete(null, null);
             if (transferTypeEmail)
             {
                 if (autoComplete.GetEmailAddresses().Count == 0)

@@ -107,10 +107,10 @@ namespace SynoVel.Pages
                 }
                 catch (Exception exception)
                 {
-                    // A failed save leaves "Saving..." on the taskbar, because no other message
-                    // replaces it on this path.
+                    // A failed save replaces "Saving..." on the taskbar with its own message.
                     SynoVelUtil.HandleInvalidLoginTokenException(exception);
                     log.Error("Error saving settings", exception);
+                    Main.GetInstance().SetTaskbarMessage("Settings were not saved", false, 5000);
                 }
             });
         }
@@ -176,6 +176,10 @@ namespace SynoVel.Pages
                     txtSignature.Text = App.GetUser(false).signature.Replace("<br>", "\n").Replace("<br />", "\n")
                         .Replace("<br/>", "\n");
                 }
+                else
+                {
+                    txtSignature.Text = "";
+                }
 
                 toggleSound.IsChecked = SynoVelConfig.PlaySoundWhenTransferComplete;
                 sliderMaxTransfers.Value = SynoVelConfig.MaxNumberOfSimultaneousUploads;
@@ -204,10 +208,14 @@ namespace SynoVel.Pages
 
 
                 // A Height of 0 hides the panel in a way that SlideShow can reverse when the
-                // toggle is switched on.
+                // toggle is switched on; when the setting is on, the panel takes its natural height.
                 if (!SynoVelConfig.AutoDownloadEnabled)
                 {
                     spAutoDownloadSettings.Height = 0;
+                }
+                else
+                {
+                    spAutoDownloadSettings.Height = double.NaN;
                 }
                 
 
@@ -226,6 +234,7 @@ namespace SynoVel.Pages
 
                 if (App.GetUserType() >= UserType.Business)
                 {
+                    spAutoDownloadSettings.Visibility = Visibility.Visible;
                     SetupAutoDownloadSettings();
                 }
                 else
@@ -263,6 +272,10 @@ namespace SynoVel.Pages
                    if (App.GetUserType() != UserType.BusinessAdmin)
                    {
                        cbItemAllUsers.Visibility = Visibility.Collapsed;
+                   }
+                   else
+                   {
+                       cbItemAllUsers.Visibility = Visibility.Visible;
                    }
 
                    //Make sure no item is selected
@@ -530,11 +543,9 @@ namespace SynoVel.Pages
 
         private void SendLogfiles(object sender, RoutedEventArgs e)
         {
-            // The success message is shown as soon as this call returns; nothing here checks
-            // whether the send worked.
-            SynoVelUtil.SendLogfilesToDorvelix();
+            // The success message is shown only when the send worked.
             MessageBoxExtended.Show(Window.GetWindow(this),
-                "Logfiles were successfully sent to Dorvelix.com!",
+                SynoVelUtil.SendLogfilesToDorvelix() ? "Logfiles were successfully sent to Dorvelix.com!" : "Logfiles could not be sent.",
                 "SynoVel",
                 MessageBoxButton.OK);
         }

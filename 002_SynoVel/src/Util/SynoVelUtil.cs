@@ -127,7 +127,8 @@ namespace SynoVel.Util
         /// <summary>
         /// Sends every log file that log4net writes to the Dorvelix support.
         /// </summary>
-        public static void SendLogfilesToDorvelix()
+        /// <summary>Sends the log files; tells whether the send worked.</summary>
+        public static bool SendLogfilesToDorvelix()
         {
             try
             {
@@ -141,10 +142,12 @@ namespace SynoVel.Util
                     }
                     ApiLogsSend.Invoke(SynoVelConfig.LoginToken, Path.GetFileName(appender.File), content, false, GetCurrentEnvironment());
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 log.Error("The log files could not be sent", ex);
+                return false;
             }
         }
 

@@ -53,10 +53,10 @@ namespace SynoVel.Controls.AutoComplete
             }
 
             // The tag that received the paste is removed, since the parsed addresses replace its
-            // raw contents.
+            // raw contents, and a new input tag takes its place at the end.
             AutoCompleteItem ac = e.OriginalSource as AutoCompleteItem;
             wrapPanelToField.Children.Remove(ac);
-            SetToTextVisibility();
+            AddTag();
         }
 
         private void TagCreated(object sender, RoutedEventArgs e)
@@ -89,7 +89,7 @@ namespace SynoVel.Controls.AutoComplete
             SetToTextVisibility();
         }
 
-        AutoCompleteItem GetLastTag()
+        internal AutoCompleteItem GetLastTag()
         {
             if (wrapPanelToField.Children.Count == 0)
             {

@@ -128,7 +128,7 @@ namespace SynoVel.Controls.AutoComplete
 					{
 						if (PublicCommonUtil.IsEmailSyntaxValid(list.SelectedItem.ToString()) || App.GetGroupNames().Contains(list.SelectedItem.ToString()))
 						{
-							AddEmailAddressFromAutoCompleteList();
+							AddEmailAddressFromAutoCompleteList(keyEventArgs != null);
 						}
 						else
 						{
@@ -211,7 +211,7 @@ namespace SynoVel.Controls.AutoComplete
 			DoAutocomplete(sender, keyEventArgs);
 		}
 
-		private void AddEmailAddressFromAutoCompleteList()
+		private void AddEmailAddressFromAutoCompleteList(bool raiseTagCreated = true)
 		{
 			tag.Visibility = Visibility.Visible;
 			txtEmailOrGroupName.Visibility = Visibility.Collapsed;
@@ -220,7 +220,10 @@ namespace SynoVel.Controls.AutoComplete
 
 			lblTag.Text = list.SelectedItem.ToString();
 
-			RaiseEvent(new RoutedEventArgs(TagCreatedEvent, this));
+			if (raiseTagCreated)
+			{
+				RaiseEvent(new RoutedEventArgs(TagCreatedEvent, this));
+			}
 		}
 
 		private void BtnDelete_OnClick(object sender, RoutedEventArgs e)
