@@ -230,7 +230,7 @@ namespace SynoVel.Controls
         {
             // Idle and Stopped transfers, and a restored paused one, have no running download, so
             // a new one is started. A paused transfer only needs the core resumed.
-            if (TransferStatus == TransferStatusEnum.Idle || TransferStatus == TransferStatusEnum.Stopped || !coreStarted)
+            if (TransferStatus == TransferStatusEnum.Stopped || !coreStarted)
             {
                 SetStatus(TransferStatusEnum.Transferring);
                 StartIdleTransfer();
@@ -256,7 +256,7 @@ namespace SynoVel.Controls
                 // The core is cancelled before the control is removed from the transfers page, so
                 // no further callbacks drive the download. An idle download was never given to this
                 // downloader, so its stored ongoing-transfer entry is removed instead.
-                if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
+                if (!coreStarted)
                 {
                     Dorvelix.SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
                 }

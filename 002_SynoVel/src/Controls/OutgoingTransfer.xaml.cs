@@ -477,7 +477,7 @@ namespace SynoVel.Controls
         {
             // An idle transfer, or a restored paused one, was never started by this uploader, so
             // its stored ongoing-transfer entry is removed instead of cancelling an active upload.
-            if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
+            if (!coreStarted)
             {
                 SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
             }
@@ -517,7 +517,7 @@ namespace SynoVel.Controls
         {
             // The same button starts an idle transfer (or a restored paused one) and resumes a
             // paused one. Either way the status ends as Transferring.
-            if (TransferStatus == TransferStatusEnum.Idle || !coreStarted)
+            if (!coreStarted)
             {
                 StartIdleTransfer();
             }
