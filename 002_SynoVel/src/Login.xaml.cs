@@ -121,7 +121,9 @@ namespace SynoVel
 
                 if (string.IsNullOrEmpty(password))
                 {
+                    // An empty password stops here and nothing is sent to the server.
                     borderPassword.BorderBrush = ColorManager.Instance.BorderBrushError;
+                    return;
                 }
                 else
                 {
@@ -188,9 +190,10 @@ namespace SynoVel
                     }
                     catch (Exception ex)
                     {
-                        // Non-API exceptions are only logged; the window stays open with input
-                        // restored.
+                        // Non-API exceptions are logged and shown; the window stays open with
+                        // input restored.
                         log.Error(@"Unhandled exception: ", ex);
+                        MessageBoxExtended.Show(@"Login failed: " + ex.Message);
                     }
                     finally
                     {
@@ -220,14 +223,19 @@ namespace SynoVel
                 // the window returns to login mode.
                 SynoVelUtil.RunTask(new Action(() =>
                 {
-                    ApiUserResetPassword.Invoke(email, false, SynoVelUtil.GetCurrentEnvironment());
-
-                    SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                    try
                     {
-                        InitializeLoginWindow();
-                        btnCancelPasswordReset.IsEnabled = true;
-                        btnLogin.IsEnabled = true;
-                    }));
+                        ApiUserResetPassword.Invoke(email, false, SynoVelUtil.GetCurrentEnvironment());
+                    }
+                    finally
+                    {
+                        SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                        {
+                            InitializeLoginWindow();
+                            btnCancelPasswordReset.IsEnabled = true;
+                            btnLogin.IsEnabled = true;
+                        }));
+                    }
                 }));
             }
         }
@@ -268,7 +276,7 @@ namespace SynoVel
       
         /// <summary>
         /// Azure AD sign-in. The window is hidden during interactive authentication and shown again
-        /// on the early-return failure paths.
+        /// on every failure path.
         /// </summary>
         private async void LblAzureAD_OnMouseUpblLoginWithAzure(object sender, MouseButtonEventArgs e)
         {
@@ -283,6 +291,7 @@ namespace SynoVel
                 if (string.IsNullOrWhiteSpace(result?.AccessToken) || string.IsNullOrWhiteSpace(result?.IdToken))
                 {
                     MessageBoxExtended.Show(@"Azure authentication failed");
+                    SynoVelUtil.RunTaskInDispachThread(new Action(() => { Visibility = Visibility.Visible; }));
                     return;
                 }
 
@@ -336,12 +345,13 @@ namespace SynoVel
                     log.Warn(@"Unknown exception when performing login via Azure", ex);
                 }
 
+                // The login did not happen, so the window is shown again for another try.
                 SynoVelUtil.RunTaskInDispachThread(new Action(() =>
                 {
                     App.ClearCache();
                     App.LoadUserContactsAndCompanyFromServerInParalell();
                     Main.GetInstance().InitializeUIAccordingToUser();
-                    Close();
+                    Visibility = Visibility.Visible;
                 }));
             }
         }

@@ -528,15 +528,14 @@ namespace SynoVel
 
         public void DownloadTransfer( string transferId, string trackId, string password, bool hideAndShowMainWindow = true )
         {
-            SynoVelUtil.RunTaskInDispachThread(() =>
+            SynoVelUtil.RunTaskInDispachThread(async () =>
             {
-                DorvelixPublicCommon.Api.Dto.Entities.Transfer transfer = null;
                 // The transfer is fetched on a background task while the folder dialog below is
-                // open. The result reaches this closure through the captured variable.
-                SynoVelUtil.RunTask(() =>
+                // open.
+                var lookup = Task.Run(() =>
                 {
                     var environment = SynoVelUtil.GetCurrentEnvironment();
-                    transfer = ApiTransferGet.Invoke(transferId, trackId, password, SynoVelConfig.LoginToken, false, environment, null, null, null).transfer;
+                    return ApiTransferGet.Invoke(transferId, trackId, password, SynoVelConfig.LoginToken, false, environment, null, null, null).transfer;
                 });
 
                 if (hideAndShowMainWindow)
@@ -560,13 +559,10 @@ namespace SynoVel
                     SynoVelConfig.SaveSettingsThreadSafe();
 
                     // After the user picks a folder, this waits up to 20 seconds for the
-                    // background lookup, polling every 500 ms (at most 40 polls). If the dialog is
+                    // background lookup, with the window still responding. If the dialog is
                     // cancelled, the transfer is never used.
-                    var waitUntil = DateTime.Now.AddSeconds(20);
-                    while (DateTime.Now < waitUntil && transfer == null)
-                    {
-                        Thread.Sleep(500);
-                    }
+                    await Task.WhenAny(lookup, Task.Delay(TimeSpan.FromSeconds(20)));
+                    var transfer = lookup.Status == TaskStatus.RanToCompletion ? lookup.Result : null;
 
                     if (transfer != null)
                     {
@@ -576,7 +572,7 @@ namespace SynoVel
                     }
 
                     var msg = "Unable to start download - could not get transfer " + (transferId ?? trackId);
-                    log.Warn(msg);
+                    log.Warn(msg, lookup.Exception);
                     MessageBoxExtended.Show(msg);
                 }
             });
@@ -697,9 +693,9 @@ namespace SynoVel
             hideNotificationBoxStoryBoard.Completed += (object sender, EventArgs args) => { };
 
             // The notice stays in place for one second after sliding in, then slides out.
-            showNotificationBoxStoryBoard.Completed += (object sender, EventArgs args) =>
+            showNotificationBoxStoryBoard.Completed += async (object sender, EventArgs args) =>
             {
-                Thread.Sleep(1000);
+                await Task.Delay(1000);
                 hideNotificationBoxStoryBoard.Begin();
             };
         }
@@ -1153,30 +1149,30 @@ namespace SynoVel
                 if (downloadUrl.ToLower().Contains("short.example/"))
                 {
                     //short url
-                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("short.example/") + "short.example/".Length);
+                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("short.example/", StringComparison.OrdinalIgnoreCase) + "short.example/".Length);
                     transfer = ApiTransferGet.Invoke(null, idOrTrackId, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
                 }
                 else if (downloadUrl.ToLower().Contains("dorvelix.com/d/"))
                 {
-                    transfer = ApiTransferGet.Invoke(downloadUrl.Substring(downloadUrl.IndexOf("dorvelix.com/d/") + "dorvelix.com/d/".Length), null, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
+                    transfer = ApiTransferGet.Invoke(downloadUrl.Substring(downloadUrl.IndexOf("dorvelix.com/d/", StringComparison.OrdinalIgnoreCase) + "dorvelix.com/d/".Length), null, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
                 }
                 else if (downloadUrl.ToLower().Contains("dorvelix.com/t/")) //OLD URL FORMAT
                 {
                     //trackid url
-                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("dorvelix.com/t/") + "dorvelix.com/t/".Length);
+                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("dorvelix.com/t/", StringComparison.OrdinalIgnoreCase) + "dorvelix.com/t/".Length);
                     transfer = ApiTransferGet.Invoke(null, idOrTrackId, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
                 }
                 else if (downloadUrl.ToLower().Contains("d="))
                 {
                     //id only url
-                    transfer = ApiTransferGet.Invoke(downloadUrl.Substring(downloadUrl.IndexOf("d=") + "d=".Length), null, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
+                    transfer = ApiTransferGet.Invoke(downloadUrl.Substring(downloadUrl.IndexOf("d=", StringComparison.OrdinalIgnoreCase) + "d=".Length), null, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
                 }
                 // This is a separate if, not part of the else-if chain, so a URL containing "t="
                 // is looked up again after any earlier match, and that result replaces the earlier
                 // one. The track id is everything after the first "t=" to the end of the string.
                 if (downloadUrl.ToLower().Contains("t="))
                 {
-                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("t=") + "t=".Length);
+                    idOrTrackId = downloadUrl.Substring(downloadUrl.IndexOf("t=", StringComparison.OrdinalIgnoreCase) + "t=".Length);
                     transfer = ApiTransferGet.Invoke(null, idOrTrackId, password, SynoVelConfig.LoginToken, false, SynoVelUtil.GetCurrentEnvironment(), null, null, null).transfer;
                 }
 

@@ -174,7 +174,7 @@ public static unsafe class Module1
             transfer.Subject = (string)found["subject"];
             transfer.Message = (string)found["message"];
             transfer.DownloadUrl = (string)found["url"];
-            transfer.Files = files.ToDictionary(f => f.Name, f => f.Name);
+            transfer.Files = files.ToDictionary(f => f.FileId, f => f.Name);
             transfer.TransferFiles = files;
             transfer.TotalTransferSize = files.Sum(f => f.Size);
             transfer.Save();

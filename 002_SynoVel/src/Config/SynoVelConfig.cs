@@ -13,8 +13,9 @@ namespace SynoVel.Config
     {
         /// <summary>
         /// Every accessor, Save and Reset share this lock, so a read or write never overlaps a save
-        /// or reset on another thread. Each lock covers one read or one write only. A caller's read
-        /// followed by its own write is not atomic.
+        /// or reset on another thread. Each lock covers one read or one write only, except that
+        /// a transfer list's check and change share one. A caller's read followed by its own write
+        /// is not atomic.
         /// </summary>
         private static Object lockObject = new Object();
 
@@ -57,27 +58,36 @@ namespace SynoVel.Config
 			// Returns early when the id is already listed, which avoids both a duplicate entry and
 			// a disk write. Each id therefore appears at most once. The comparison is exact and
 			// case-sensitive.
-			if (IsTransferAlreadyDownloaded(strTransferId)) return;
-			SynoVel.Properties.Settings.Default.AutoDownloadCompletedTransfers.Add(strTransferId);
-			SaveSettingsThreadSafe();
+			lock (lockObject)
+			{
+				if (IsTransferAlreadyDownloaded(strTransferId)) return;
+				SynoVel.Properties.Settings.Default.AutoDownloadCompletedTransfers.Add(strTransferId);
+				SaveSettingsThreadSafe();
+			}
 		}
 
 		public static void AddToListOfCancelledTransfers(string strTransferId)
 		{
 			// Same rule as for downloaded transfers: no duplicate ids, and no save when nothing
 			// changed.
-			if (IsTransferAlreadyCancelled(strTransferId)) return;
-			SynoVel.Properties.Settings.Default.AutoDownloadCancelledTransfers.Add(strTransferId);
-			SaveSettingsThreadSafe();
+			lock (lockObject)
+			{
+				if (IsTransferAlreadyCancelled(strTransferId)) return;
+				SynoVel.Properties.Settings.Default.AutoDownloadCancelledTransfers.Add(strTransferId);
+				SaveSettingsThreadSafe();
+			}
 		}
 
 		public static void RemoveFromListOfDownloadedTransfers(string strTransferId)
 		{
 			// Saves only when an entry is actually removed. Adds refuse duplicates, so removing
 			// the first match clears the id completely.
-			if (!IsTransferAlreadyDownloaded(strTransferId)) return;
-			SynoVel.Properties.Settings.Default.AutoDownloadCompletedTransfers.Remove(strTransferId);
-			SaveSettingsThreadSafe();
+			lock (lockObject)
+			{
+				if (!IsTransferAlreadyDownloaded(strTransferId)) return;
+				SynoVel.Properties.Settings.Default.AutoDownloadCompletedTransfers.Remove(strTransferId);
+				SaveSettingsThreadSafe();
+			}
 		}
 
 		// Config

@@ -125,6 +125,8 @@ namespace SynoVel.Controls
 		private void MouseLeaveHandler(object sender, MouseEventArgs e)
 		{
 			this.borderOuter.Background = ColorManager.Instance.ButtonBackgroundColor;
+			// Also undoes the pressed offset, for a press released outside the button.
+			this.borderOuter.Margin = new Thickness(0, 0, 0, 0);
 			
 			// The handlers above assign Background locally, which drops the XAML binding;
 			// rebinding lets later theme changes reach the resting button.

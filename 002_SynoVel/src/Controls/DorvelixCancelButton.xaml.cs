@@ -117,8 +117,8 @@ namespace SynoVel.Controls {
             // Pressed is 0.1 darker, between hover (0.05) and the bottom border (0.15).
             borderOuter.Background = new SolidColorBrush(Color.FromScRgb(255, c.ScR - 0.1f, c.ScG - 0.1f, c.ScB - 0.1f));
 
-            // A 1-pixel top margin shifts the face down while pressed, and ButtonClicked puts it
-            // back.
+            // A 1-pixel top margin shifts the face down while pressed, and ButtonClicked or
+            // MouseLeaveHandler puts it back.
             borderOuter.Margin = new Thickness(0, 1, 0, 0);
         }
 
@@ -133,6 +133,8 @@ namespace SynoVel.Controls {
             // Assigning Background directly in the hover and press handlers replaced any binding.
             // Rebinding here makes the face follow ColorManager's color again.
             borderOuter.Background = (ColorManager.Instance.ButtonCancelBackgroundColor);
+            // Also undoes the pressed offset, for a press released outside the button.
+            borderOuter.Margin = new Thickness(0, 0, 0, 0);
             borderOuter.SetBinding(Border.BackgroundProperty, new System.Windows.Data.Binding("ButtonCancelBackgroundColor") {
                 Source = ColorManager.Instance
             });

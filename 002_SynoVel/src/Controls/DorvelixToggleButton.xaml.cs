@@ -52,6 +52,8 @@ namespace SynoVel.Controls
 		private void DorvelixToggleButton_OnMouseLeave(object sender, MouseEventArgs e)
 		{
 			this.faIcon.Foreground = this.Foreground;
+			// Also undoes the pressed offset, for a press released outside the button.
+			this.faIcon.Margin = new Thickness(0, 0, 0, 0);
 		}
 
 		/// <summary>

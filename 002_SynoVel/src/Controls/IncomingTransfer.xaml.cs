@@ -72,7 +72,7 @@ namespace SynoVel.Controls
             {
                 to = string.Join(", ", transfer.to);
             }
-            PopulateData(to, transfer.from, transfer.subject, transfer.message, transfer.files.ToDictionary(x => x.filename, x => x.filename), transfer.size.Value, transfer.url);
+            PopulateData(to, transfer.from, transfer.subject, transfer.message, transfer.files.ToDictionary(x => x.fileid, x => x.filename), transfer.size.Value, transfer.url);
         }
 
         /// <summary>
@@ -335,12 +335,13 @@ namespace SynoVel.Controls
                             this.circleProgressControl.Progress = (bytesUploaded * 1.0) / totalBytes;
                             // Seconds left are the remaining bytes divided by the current rate,
                             // truncated to a whole number. For example 50 MB left at 1 MB/s gives
-                            // 50 seconds. When bytePerSecond is 0 the division is by zero.
+                            // 50 seconds. At a rate of 0 the time left can't be told, and the
+                            // label keeps what it showed.
                             TimeSpan timeSpan = TimeSpan.FromSeconds((int)(1.0 * (totalBytes - bytesUploaded) / bytePerSecond));
                             // The core reports bytes per second; multiplying by 8 shows the speed
                             // in bits to match the bit-based entries in the limit menu.
                             this.txtSpeed.Text = PublicCommonUtil.BitsToString(bytePerSecond * 8) + "/s";
-                            this.lblTimeRemaining.Content = timeSpan.Humanize() + " remaining";
+                            if (bytePerSecond > 0) this.lblTimeRemaining.Content = timeSpan.Humanize() + " remaining";
                             this.lblTotalBandwidthEfficiencyValue.Content = (int)(totalBandwidthEfficiency * 100) + "%";
                             this.progressTotalBandwidthEfficiency.Value = (int)(totalBandwidthEfficiency * 100);
                             this.lblCurrentBandwidthEfficiencyValue.Content = (int)(currentBandwidthEfficiency * 100) + "%";

@@ -278,11 +278,17 @@ namespace SynoVel.Controls
                 else
                 {
                     MessageBoxExtended.Show("Error: " + fae.DorvelixErrorMessage);
+                    // The upload ended with the error, so the control is stopped and gives up
+                    // its place in the queue; started again, it uploads anew.
+                    coreStarted = false;
+                    SetStatus(TransferStatusEnum.Stopped);
                 }
             }
             else
             {
                 MessageBoxExtended.Show("Error: " + ex.Message);
+                coreStarted = false;
+                SetStatus(TransferStatusEnum.Stopped);
             }
         }
 
@@ -355,13 +361,14 @@ namespace SynoVel.Controls
 
                                     // Seconds left are the bytes still to send divided by the
                                     // current rate, cut to whole seconds. For example, (10,000,000
-                                    // - 4,000,000) / 200,000 = 30 seconds.
+                                    // - 4,000,000) / 200,000 = 30 seconds. At a rate of 0 the time
+                                    // left can't be told, and the label keeps what it showed.
                                     var timespan = TimeSpan.FromSeconds((int)((1.0*totalBytes - bytesUploaded) / bytePerSecond));
 
                                     // The rate arrives in bytes per second and is shown in bits,
                                     // so 200,000 B/s is displayed from 1,600,000 bits.
                                     txtSpeed.Text = PublicCommonUtil.BitsToString(bytePerSecond*8) + "/s";
-                                    lblTimeRemaining.Content = timespan.Humanize() + " remaining";
+                                    if (bytePerSecond > 0) lblTimeRemaining.Content = timespan.Humanize() + " remaining";
 
                                     lblTotalBandwidthEfficiencyValue.Content = (int)(totalBandwidthEfficiency * 100) + "%";
                                     progressTotalBandwidthEfficiency.Value = (int)(totalBandwidthEfficiency * 100);
@@ -435,9 +442,13 @@ namespace SynoVel.Controls
             catch (System.Exception e)
             {
                 MessageBoxExtended.Show(e.Message);
+                // The upload never started: the control is stopped, and Play starts it again.
+                coreStarted = false;
+                SetStatus(TransferStatusEnum.Stopped);
+                return;
             }
             // Once the call returns, the control counts as transferring and the start button is
-            // hidden, even if the call threw.
+            // hidden.
             SetStatus(TransferStatusEnum.Transferring);
             btnStartResume.Visibility = Visibility.Hidden;
         }
@@ -516,7 +527,7 @@ namespace SynoVel.Controls
         private void ButtonResume_Click(object sender, MouseButtonEventArgs e)
         {
             // The same button starts an idle transfer (or a restored paused one) and resumes a
-            // paused one. Either way the status ends as Transferring.
+            // paused one. A start sets its own status; a resume ends as Transferring.
             if (!coreStarted)
             {
                 StartIdleTransfer();
@@ -524,8 +535,8 @@ namespace SynoVel.Controls
             else
             {
                 SetPaused(false);
+                SetStatus(TransferStatusEnum.Transferring);
             }
-            SetStatus(TransferStatusEnum.Transferring);
         }
 
         private void ButtonCancel_Click(object sender, MouseButtonEventArgs e)

@@ -226,7 +226,6 @@ namespace SynoVel.Pages
                 }
             }
 
-            ShowPopup();
             cbNotify.IsChecked = App.GetUser().defaultnotify;
             txtTransferPassword.Text = "";
             // The heights are reset on every open, because an earlier open for a different user
@@ -261,6 +260,8 @@ namespace SynoVel.Pages
                 cbDaysAvailable.SelectedValue = "7";
 
             txtTransferPassword.IsEnabled = App.GetUserType() != UserType.Free;
+            // Shown once its options are set, as kiosk mode sends with them at once.
+            ShowPopup();
 
 
             
@@ -354,7 +355,7 @@ namespace SynoVel.Pages
             if (!transferTypeEmail) autoComplete.Clear(); //To be sure
 
             var emailAddresses = autoComplete.GetEmailAddresses();
-            if (App.GetUser().enforcepasswordpolicy && string.IsNullOrEmpty(txtTransferPassword.Text))
+            if (App.GetUser().enforcepasswordpolicy && txtTransferPassword.Text.Length < 5)
             {
                 txtTransferPassword.BorderBrush = ColorManager.Instance.BorderBrushError;
                 transferPopup.IsOpen = false;
@@ -525,10 +526,17 @@ namespace SynoVel.Pages
                 // countryBlocked and reused each time the page becomes visible.
                 if (countryBlocked == null)
                 {
-                    countryBlocked = DorvelixPublicCommon.Communication.Http.Get(
-                        SynoVelUtil.GetCurrentEnvironmentBaseUrl() + "/api/uploader/authorize")
-                        .Contains("Blocked");
-                    
+                    // A failed check leaves it unknown, and it is made again on the next show.
+                    try
+                    {
+                        countryBlocked = DorvelixPublicCommon.Communication.Http.Get(
+                            SynoVelUtil.GetCurrentEnvironmentBaseUrl() + "/api/uploader/authorize")
+                            .Contains("Blocked");
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Warn("Unable to check whether uploading is blocked", ex);
+                    }
                 }
                 if (countryBlocked == true)
                 {

@@ -12,14 +12,14 @@ namespace SynoVel.Util
         static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// The update feed; with DORVELIX_SERVER_URL set, the one that server serves.
+        /// The update feed, over HTTPS; with DORVELIX_SERVER_URL set, the one that server serves.
         /// </summary>
         internal static string FeedUrl
         {
             get
             {
                 var serverUrl = Environment.GetEnvironmentVariable("DORVELIX_SERVER_URL");
-                return (string.IsNullOrEmpty(serverUrl) ? "http://downloads.example" : serverUrl.TrimEnd('/')) + "/downloads/SynoVel/updates.xml";
+                return (string.IsNullOrEmpty(serverUrl) ? "https://downloads.example" : serverUrl.TrimEnd('/')) + "/downloads/SynoVel/updates.xml";
             }
         }
 
@@ -28,7 +28,7 @@ namespace SynoVel.Util
             log.Info("Attempting update");
 
             //get the update url
-            string updateUrl = UpdateUrl();
+            string updateUrl = HttpsOnly(UpdateUrl());
             WebClient webClient = new WebClient();
             string tempFileName = Path.GetTempFileName() + ".exe";
             webClient.DownloadFile(updateUrl, tempFileName);
@@ -48,6 +48,19 @@ namespace SynoVel.Util
             var doc = System.Xml.Linq.XDocument.Load(FeedUrl);
             var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return doc.Element("Settings").Element("DownloadUrl").Value;
+        }
+
+        /// <summary>
+        /// An update is run, so it is fetched only over HTTPS, where the server is authenticated
+        /// and the file can't be changed on the way.
+        /// </summary>
+        internal static string HttpsOnly(string updateUrl)
+        {
+            if (!updateUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            {
+                throw new InvalidOperationException("The update is not served over HTTPS: " + updateUrl);
+            }
+            return updateUrl;
         }
 
 

@@ -21,7 +21,7 @@ namespace SynoVel.Util
 
 
             //get the update url
-            string updateUrl = UpdateUrl();
+            string updateUrl = UpdateHandler.HttpsOnly(UpdateUrl());
             WebClient webClient = new WebClient();
 
             string tempFileName = Path.GetTempFileName() + ".zip";

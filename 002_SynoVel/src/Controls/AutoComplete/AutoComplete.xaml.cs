@@ -147,7 +147,7 @@ namespace SynoVel.Controls.AutoComplete
 
         private void wrapPanelToField_MouseLeave(object sender, MouseEventArgs e)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
         }
 
         public void Clear()
