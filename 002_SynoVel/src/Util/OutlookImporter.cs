@@ -120,6 +120,7 @@ namespace SynoVel.Util
 
                                 if (string.IsNullOrEmpty(outlookContact.Email1Address) || !PublicCommonUtil.IsEmailSyntaxValid(outlookContact.Email1Address))
                                 {
+                                    Marshal.ReleaseComObject(outlookContact);
                                     outlookContacts.RemoveAt(i);
                                     continue;
                                 }
@@ -200,6 +201,11 @@ namespace SynoVel.Util
                         {
                             SynoVelUtil.HandleInvalidLoginTokenException(ex);
                             throw;
+                        }
+                        finally
+                        {
+                            outlookContacts.ForEach(c => Marshal.ReleaseComObject(c));
+                            Marshal.ReleaseComObject(outlook);
                         }
 
                         if (contactsToSync.Count > 0)

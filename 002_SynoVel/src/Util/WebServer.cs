@@ -1,3 +1,4 @@
+using log4net;
 using System;
 using System.Net;
 using System.Text;
@@ -7,6 +8,7 @@ namespace SynoVel.Util
 {
     class WebServer
     {
+        static ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         private readonly Func<HttpListenerContext, string> _responderMethod;
         private readonly HttpListener _listener = new HttpListener();
 
@@ -55,9 +57,11 @@ namespace SynoVel.Util
                                 ctx.Response.ContentLength64 = buf.Length;
                                 ctx.Response.OutputStream.Write(buf, 0, buf.Length);
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                // ignored
+                                // the client is told that the request failed
+                                log.Warn("Error answering a request to " + ctx.Request.Url.AbsolutePath, ex);
+                                ctx.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
                             }
                             finally
                             {
