@@ -125,9 +125,9 @@ namespace SynoVel.Util
         }
 
         /// <summary>
-        /// Sends every log file that log4net writes to the Dorvelix support.
+        /// Sends every log file that log4net writes to the Dorvelix support, and tells whether
+        /// the send worked.
         /// </summary>
-        /// <summary>Sends the log files; tells whether the send worked.</summary>
         public static bool SendLogfilesToDorvelix()
         {
             try
