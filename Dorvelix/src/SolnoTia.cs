@@ -11,19 +11,19 @@ namespace Dorvelix
         /// <summary>
         /// U1 marshals the bool as a single byte on the native side.
         /// </summary>
-        public unsafe delegate void ProgressCallbackCppDelegate(std.ba* transferId, Int64 numberOfFilesUploaded, Int64 bytesSkipped, double totalMBytesPerSec, double MBytesPerSecAvg, double MBytesPerSecActual, int requestRetriesCount, Int64 fileCompletedIndex, [MarshalAs(UnmanagedType.U1)] bool isCompleted, std.ba* uploadToken);
+        public unsafe delegate void ProgressCallbackCppDelegate(std.basic_string* transferId, Int64 numberOfFilesUploaded, Int64 bytesSkipped, double totalMBytesPerSec, double MBytesPerSecAvg, double MBytesPerSecActual, int requestRetriesCount, Int64 fileCompletedIndex, [MarshalAs(UnmanagedType.U1)] bool isCompleted, std.basic_string* uploadToken);
         public delegate void ProgressCallbackNETDelegate(long numberOfFilesUploaded, long bytesSkipped, double totalMBytesPerSec, double MBytesPerSecAvg, double MBytesPerSecActual, int requestRetriesCount, long fileCompletedIndex, [MarshalAs(UnmanagedType.U1)] bool isCompleted, String uploadToken);
         public ProgressCallbackNETDelegate ProgressCallbackInstanceNET;
 
-        public unsafe delegate void CompleteCallbackCppDelegate(std.ba* reserved, std.ba* transferId, std.ba* transferUrl);
+        public unsafe delegate void CompleteCallbackCppDelegate(std.basic_string* reserved, std.basic_string* transferId, std.basic_string* transferUrl);
         public delegate void CompleteCallbackNETDelegate(string transferId, string transferUrl);
         public CompleteCallbackNETDelegate CompleteCallbackInstanceNET;
 
-        public unsafe delegate void ExceptionCallbackCppDelegate(std.ba* reserved, std.exception* ex);
+        public unsafe delegate void ExceptionCallbackCppDelegate(std.basic_string* reserved, std.exception* ex);
         public delegate void ExceptionCallbackNETDelegate(Exception ex);
         public ExceptionCallbackNETDelegate ExceptionCallbackInstanceNET;
 
-        public unsafe delegate void DownloadCompleteCallbackCppDelegate(std.ba* downloadUrl);
+        public unsafe delegate void DownloadCompleteCallbackCppDelegate(std.basic_string* downloadUrl);
         public delegate void DownloadCompleteCallbackNETDelegate();
         public DownloadCompleteCallbackNETDelegate DownloadCompleteCallbackInstanceNET;
 
@@ -38,11 +38,11 @@ namespace Dorvelix
             this.client = Module1.CreateClient(version);
         }
 
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            // Only the explicit Dispose path releases the native client; with A_0 false nothing is
-            // freed here.
-            if (A_0)
+            // Only the explicit Dispose path releases the native client; with disposing false
+            // nothing is freed here.
+            if (disposing)
             {
                 this.DeleteClient();
             }
@@ -50,17 +50,16 @@ namespace Dorvelix
 
     private unsafe void DeleteClient()
     {
-      dorvelix.Client* ptr = this.client;
-      if ((IntPtr) ptr != new IntPtr())
+      if (this.client != null)
       {
-        // Module1.asr receives the pointer before delete releases its memory; swapping these two
-        // calls would hand it freed memory.
-        Module1.asr(ptr);
-        Module1.delete((void*) ptr, 16U);
+        // Module1.DestroyClient receives the pointer before delete releases its memory; swapping
+        // these two calls would hand it freed memory.
+        Module1.DestroyClient(this.client);
+        Module1.delete(this.client, 16U);
       }
       // Zeroing the field after freeing means a second call finds a zero pointer and skips the
       // free, so repeated Dispose never deletes the native client twice.
-      this.client = (dorvelix.Client*) 0;
+      this.client = null;
     }
 
     public string Ping(string str)
@@ -71,22 +70,22 @@ namespace Dorvelix
     public unsafe int GetPacketSize()
     {
       // Passes the current client pointer as is; after Dispose it is zero.
-      return Module1.ase(this.client);
+      return Module1.GetPacketSize(this.client);
     }
 
     public unsafe double GetThrottlingAggressiveness()
     {
-      return Module1.asc(this.client);
+      return Module1.GetThrottlingAggressiveness(this.client);
     }
 
     public unsafe int GetThrottlingInterval()
     {
-      return (int) Module1.asa(this.client);
+      return (int) Module1.GetThrottlingInterval(this.client);
     }
 
     public unsafe double GetThrottlingSmoothingFactor()
     {
-      return Module1.ary(this.client);
+      return Module1.GetThrottlingSmoothingFactor(this.client);
     }
 
     public unsafe void SetThrottlingAggressiveness(double aggressiveness)
@@ -189,7 +188,7 @@ namespace Dorvelix
     {
       this.Dispose(true);
       // The native client has already been released, so this object does not need finalization.
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
     }
 }

@@ -41,7 +41,7 @@ public static unsafe class Module1
     }
 
     /// <summary>Destroys the client: stops its statistics and lets a running transfer end.</summary>
-    public static void asr(Client* client)
+    public static void DestroyClient(Client* client)
     {
         ClientState state;
         if (clients.TryRemove(client->Handle, out state)) state.Destroy();
@@ -52,10 +52,10 @@ public static unsafe class Module1
         Marshal.FreeHGlobal((IntPtr)memory);
     }
 
-    public static int ase(Client* client) { return State(client).PacketSize; }
-    public static double asc(Client* client) { return State(client).ThrottlingAggressiveness; }
-    public static long asa(Client* client) { return State(client).ThrottlingIntervalMilliseconds; }
-    public static double ary(Client* client) { return State(client).ThrottlingSmoothingFactor; }
+    public static int GetPacketSize(Client* client) { return State(client).PacketSize; }
+    public static double GetThrottlingAggressiveness(Client* client) { return State(client).ThrottlingAggressiveness; }
+    public static long GetThrottlingInterval(Client* client) { return State(client).ThrottlingIntervalMilliseconds; }
+    public static double GetThrottlingSmoothingFactor(Client* client) { return State(client).ThrottlingSmoothingFactor; }
 
     public static void SetThrottlingAggressiveness(Client* client, double value) { State(client).ThrottlingAggressiveness = value; }
     public static void SetThrottlingSmoothingFactor(Client* client, double value) { State(client).ThrottlingSmoothingFactor = value; }

@@ -4,7 +4,7 @@
 namespace std
 {
     /// <summary>A native string.</summary>
-    public struct ba
+    public struct basic_string
     {
     }
 
