@@ -60,14 +60,14 @@ namespace SynoVel
     /// </summary>
     public partial class Main : Window
     {
-        protected void OnPropertyChanged(string porpName)
+        protected void OnPropertyChanged(string propertyName)
         {
             // Copying the handler to a local keeps an unsubscribe between the null check and the
             // call from causing a null dereference.
             PropertyChangedEventHandler handler = PropertyChanged;
             if (handler != null)
             {
-                handler(this, new PropertyChangedEventArgs(porpName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
 
             }
         }
@@ -265,7 +265,7 @@ namespace SynoVel
                     if (anyTransfer is OutgoingTransfer)
                     {
                         var outgoingTransfer = anyTransfer as OutgoingTransfer;
-                        if (outgoingTransfer.filemailCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
+                        if (outgoingTransfer.dorvelixCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
                         {
                             transferAlreadyExists = false;
                         }
@@ -273,7 +273,7 @@ namespace SynoVel
                     else if (anyTransfer is Controls.IncomingTransfer)
                     {
                         var incomingTransfer = anyTransfer as IncomingTransfer;
-                        if (incomingTransfer.filemailCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
+                        if (incomingTransfer.dorvelixCoreTransferId == ongoingTransfer.DorvelixCoreTransferId)
                         {
                             transferAlreadyExists = false;
                         }

@@ -36,7 +36,7 @@ namespace SynoVel.Controls
         private long TotalTransferSize;
         private IncomingTransferTypeEnum IncomingTransferType;
 
-        public string filemailCoreTransferId;
+        public string dorvelixCoreTransferId;
         public string serverTransferId;
 
         private SentOrReceivedTransferEnum sentOrReceived;
@@ -45,7 +45,7 @@ namespace SynoVel.Controls
         /// <summary>
         /// Sets up a transfer that has never been started. The core download is initialised here
         /// but not started until the user presses Start. If initialisation fails, only the error
-        /// message is shown, and filemailCoreTransferId stays null.
+        /// message is shown, and dorvelixCoreTransferId stays null.
         /// </summary>
         public IncomingTransfer(Transfer transfer, string _trackId, string _password, string _savePathOnDisk, SentOrReceivedTransferEnum _sentOrReceived)
         {
@@ -60,7 +60,7 @@ namespace SynoVel.Controls
             serverTransferId = transfer.id;
             try
             {
-                filemailCoreTransferId = Dorvelix.SolnoTia.InitializeDownload(SynoVelConfig.LoginToken, transfer.id, new List<string>(), _savePathOnDisk, _trackId, _password, SynoVelConfig.Environment);
+                dorvelixCoreTransferId = Dorvelix.SolnoTia.InitializeDownload(SynoVelConfig.LoginToken, transfer.id, new List<string>(), _savePathOnDisk, _trackId, _password, SynoVelConfig.Environment);
             }
             catch (Exception e)
             {
@@ -83,7 +83,7 @@ namespace SynoVel.Controls
         {
             InitializeComponent();
             IncomingTransferType = IncomingTransferTypeEnum.ResumedTransfer;
-            filemailCoreTransferId = ot.DorvelixCoreTransferId;
+            dorvelixCoreTransferId = ot.DorvelixCoreTransferId;
             serverTransferId = ot.ServerTransferId;
             TotalTransferSize = ot.TotalTransferSize;
             savePathOnDisk = ot.DownloadPathOnDisk;
@@ -258,7 +258,7 @@ namespace SynoVel.Controls
                 // downloader, so its stored ongoing-transfer entry is removed instead.
                 if (!coreStarted)
                 {
-                    Dorvelix.SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
+                    Dorvelix.SolnoTia.RemoveOngoingTransfer(dorvelixCoreTransferId);
                 }
                 else
                 {
@@ -284,7 +284,7 @@ namespace SynoVel.Controls
             bool firstTimeExecuted = false;
             coreStarted = true;
             SetStatus(TransferStatusEnum.Transferring);
-            this.CoreDownloader.DownloadTransferAsync(SynoVelConfig.LoginToken, filemailCoreTransferId, delegate (long bytesUploaded, long totalBytes, double microsecondsToUsePerPackage, double totalBandwidthEfficiency, double currentBandwidthEfficiency, int packetSize, long bytePerSecond, bool udpAccelerationEnabled, string operation)
+            this.CoreDownloader.DownloadTransferAsync(SynoVelConfig.LoginToken, dorvelixCoreTransferId, delegate (long bytesUploaded, long totalBytes, double microsecondsToUsePerPackage, double totalBandwidthEfficiency, double currentBandwidthEfficiency, int packetSize, long bytePerSecond, bool udpAccelerationEnabled, string operation)
             {
                 // Called on every progress callback so the machine stays awake for as long as data
                 // keeps arriving.

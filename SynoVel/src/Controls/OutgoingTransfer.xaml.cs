@@ -30,7 +30,7 @@ namespace SynoVel.Controls
             ResumedTransfer
         }
         private OutgoingTransferTypeEnum OutgoingTransferType;
-        public string filemailCoreTransferId;
+        public string dorvelixCoreTransferId;
 
         public OutgoingTransfer(OngoingTransfer ot)
         {
@@ -38,7 +38,7 @@ namespace SynoVel.Controls
             // A resumed transfer already has a core transfer id, and its progress comes from the
             // stored byte counts, for example 250 of 1000 bytes gives 0.25.
             OutgoingTransferType = OutgoingTransferTypeEnum.ResumedTransfer;
-            filemailCoreTransferId = ot.DorvelixCoreTransferId;
+            dorvelixCoreTransferId = ot.DorvelixCoreTransferId;
 
             PopulateData(ot.To, ot.From, ot.Subject, ot.Message, ot.Files, ot.TotalTransferSize);
             lblProgressText.Content = PublicCommonUtil.BytesToString(ot.BytesTransferred) + " of " + PublicCommonUtil.BytesToString(ot.TotalTransferSize) + " done";
@@ -69,7 +69,7 @@ namespace SynoVel.Controls
             {
                 // If initialisation fails, only a message is shown. The transfer id stays null,
                 // but the control is still filled in.
-                filemailCoreTransferId = SolnoTia.InitializeUpload(SynoVelConfig.LoginToken, _files, toEmailAddresses, _from, _subject, _message, _notify, _confirmation, _days, _transferPassword, SynoVelConfig.Environment);
+                dorvelixCoreTransferId = SolnoTia.InitializeUpload(SynoVelConfig.LoginToken, _files, toEmailAddresses, _from, _subject, _message, _notify, _confirmation, _days, _transferPassword, SynoVelConfig.Environment);
             }
             catch (Exception ex)
             {
@@ -307,7 +307,7 @@ namespace SynoVel.Controls
             {
                 Uploader.UploadTransferAsync(
                         SynoVelConfig.LoginToken,
-                        filemailCoreTransferId,
+                        dorvelixCoreTransferId,
                         (bytesUploaded, totalBytes, microsecondsToUsePerPackage, totalBandwidthEfficiency, currentBandwidthEfficiency, packetSize, bytePerSecond, udpAccelerationEnabled, operation) =>
                         {
                             // Kept in a field so a double-click on the speed icon can tell whether
@@ -490,7 +490,7 @@ namespace SynoVel.Controls
             // its stored ongoing-transfer entry is removed instead of cancelling an active upload.
             if (!coreStarted)
             {
-                SolnoTia.RemoveOngoingTransfer(filemailCoreTransferId);
+                SolnoTia.RemoveOngoingTransfer(dorvelixCoreTransferId);
             }
             else
             {

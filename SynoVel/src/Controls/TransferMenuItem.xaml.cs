@@ -303,9 +303,9 @@ namespace SynoVel.Controls
             }
         }
 
-        internal void SetSelected(bool p)
+        internal void SetSelected(bool selected)
         {
-            Selected = p;
+            Selected = selected;
             if (Selected)
             {
                 Background = SelectedBackgroundColor;

@@ -397,9 +397,9 @@ namespace SynoVel.Pages
             btnAddFile_Click(null, null);
         }
 
-        internal void SetTransfermodeSendToUrl(bool p)
+        internal void SetTransfermodeSendToUrl(bool sendToUrl)
         {
-            btnTransferTypeToggled(p ? spSendToUrl : spSendToEmail, null);
+            btnTransferTypeToggled(sendToUrl ? spSendToUrl : spSendToEmail, null);
         }
 
         private void BorderSendToEmail_OnMouseEnter(object sender, MouseEventArgs e)

@@ -168,13 +168,13 @@ namespace SynoVel.Controls.AutoComplete
 				}
 			}
 
-			foreach (var copy in App.GetGroupNames())
+			foreach (var groupName in App.GetGroupNames())
 			{
 				// Groups are not checked for duplicates against emails, and they fill only
 				// whatever room remains under the cap of 15.
-				if (copy.ToLower().StartsWith(txtEmailOrGroupName.Text.ToLower()) && list.Items.Count < 15)
+				if (groupName.ToLower().StartsWith(txtEmailOrGroupName.Text.ToLower()) && list.Items.Count < 15)
 				{
-					list.Items.Add(copy);
+					list.Items.Add(groupName);
 				}
 			}
 			popup.IsOpen = list.Items.Count > 0;
