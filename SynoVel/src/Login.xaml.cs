@@ -26,13 +26,6 @@ namespace SynoVel
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         /// <summary>
-        /// Server status codes handled here; any other DorvelixApiException status is rethrown from
-        /// the switch below.
-        /// </summary>
-        private const int StatusInvalidLogin = 2001;
-        private const int StatusCaptchaRequired = 2005;
-
-        /// <summary>
         /// Used only for Azure AD sign-in, through LoginAzure and GetUser.
         /// </summary>
         private readonly Authenticator auth = new Authenticator();
@@ -162,16 +155,16 @@ namespace SynoVel
                         // Called for every API error before the status-specific handling.
                         SynoVelUtil.HandleInvalidLoginTokenException(ex);
 
-                        switch ((int)ex.Status)
+                        switch (ex.Status)
                         {
-                            case StatusInvalidLogin:
+                            case DorvelixApiStatusCodes.InvalidLogin:
                                 SynoVelUtil.RunTaskInDispachThread(new Action(() =>
                                 {
                                     borderPassword.BorderBrush = ColorManager.Instance.BorderBrushError;
                                     txtPassword.Focus();
                                 }));
                                 break;
-                            case StatusCaptchaRequired:
+                            case DorvelixApiStatusCodes.CaptchaRequired:
                                 SynoVelUtil.RunTaskInDispachThread(new Action(() =>
                                 {
                                     MessageBox.Show(@"You need to log in using www.dorvelix.example in order to verify that you are a human." + "\n\nClick OK to proceed", @"Login error - CAPTCHA required", MessageBoxButton.OK, MessageBoxImage.Error);

@@ -32,6 +32,7 @@ using System.Windows.Forms;
 using SynoVel.Pages;
 using Dorvelix;
 using DorvelixPublicCommon;
+using DorvelixPublicCommon.Api;
 using DorvelixPublicCommon.Api.Dto.Entities;
 using DorvelixPublicCommon.Api.Dto.ResponseObjects;
 using DorvelixPublicCommon.Connector;
@@ -1203,13 +1204,13 @@ namespace SynoVel
                 if (ex is DorvelixPublicCommon.Api.DorvelixApiException)
                 {
                     var fex = (DorvelixPublicCommon.Api.DorvelixApiException)ex;
-                    if ((int)fex.Status == 1002 || (int)fex.Status == 1005)
+                    if (fex.Status == DorvelixApiStatusCodes.TransferNotFound || fex.Status == DorvelixApiStatusCodes.TransferKeyNotFound)
                     {
                         borderDownloadUrl.BorderBrush = ColorManager.Instance.BorderBrushError;
                         tbDownloadUrl.Focus();
                         return;
                     }
-                    else if ((int)fex.Status == 4002)
+                    else if (fex.Status == DorvelixApiStatusCodes.TransferPasswordRequired)
                     {
                         //password
                         spDownloadPassword.Visibility = Visibility.Visible;
@@ -1224,7 +1225,7 @@ namespace SynoVel
 
                         return;
                     }
-                    else if ((int)fex.Status == 4001)
+                    else if (fex.Status == DorvelixApiStatusCodes.TransferExpired)
                     {
                         //expired
                         ShowModalBackground(false);
