@@ -271,12 +271,12 @@ namespace SynoVel.Controls
 
         private void BtnMouseEnter(object sender, MouseEventArgs e)
         {
-            ((((sender as Grid).Children[0] as FontAwesome.WPF.ImageAwesome))).Foreground = ColorManager.ButtonBackgroundColor;
+            ((sender as Grid).Children[0] as FontAwesome.WPF.ImageAwesome).Foreground = ColorManager.ButtonBackgroundColor;
         }
 
         private void BtnMouseLeave(object sender, MouseEventArgs e)
         {
-            ((((sender as Grid).Children[0] as FontAwesome.WPF.ImageAwesome))).Foreground = (SolidColorBrush)(new BrushConverter().ConvertFrom("#777"));
+            ((sender as Grid).Children[0] as FontAwesome.WPF.ImageAwesome).Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#777");
         }
 
         public override void StartIdleTransfer()

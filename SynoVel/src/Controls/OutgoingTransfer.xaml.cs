@@ -24,11 +24,6 @@ namespace SynoVel.Controls
         private long TotalBytes;
         private SolnoTia Uploader = new SolnoTia(SynoVelConfig.GetVersionString());
 
-        private enum OutgoingTransferTypeEnum
-        {
-            NewTransfer,
-            ResumedTransfer
-        }
         private OutgoingTransferTypeEnum OutgoingTransferType;
         public string dorvelixCoreTransferId;
 
@@ -545,7 +540,7 @@ namespace SynoVel.Controls
             // StackPanel without asking. This assumes the parent is a StackPanel.
             if (TransferStatus == TransferStatusEnum.Complete)
             {
-                ((this.Parent as StackPanel).Children as UIElementCollection).Remove(this);
+                (this.Parent as StackPanel).Children.Remove(this);
                 return;
             }
 

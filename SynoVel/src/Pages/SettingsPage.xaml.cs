@@ -72,8 +72,8 @@ namespace SynoVel.Pages
         private void btnSaveTransferSettings_Click(object sender, RoutedEventArgs e)
         {
             Main.GetInstance().SetTaskbarMessageNoTimeout("Saving...", true);
-            bool defaultNotify = (bool)toggleButtonNotify.IsChecked;
-            bool defaultConfirmation = (bool)toggleButtonConfirmation.IsChecked;
+            bool defaultNotify = toggleButtonNotify.IsChecked;
+            bool defaultConfirmation = toggleButtonConfirmation.IsChecked;
             var defaultSubject = txtDefaultSubject.Text;
             var defaultSignature = txtSignature.Text;
             // The Tag values in the XAML are strings, so they are cast to string and parsed here;
@@ -395,14 +395,14 @@ namespace SynoVel.Pages
 
         private void btnSaveApplicationSettings_Click(object sender, RoutedEventArgs e)
         {
-            SynoVelConfig.PlaySoundWhenTransferComplete = (bool) toggleSound.IsChecked;
+            SynoVelConfig.PlaySoundWhenTransferComplete = toggleSound.IsChecked;
             SynoVelConfig.MaxNumberOfSimultaneousUploads = (int) sliderMaxTransfers.Value;
-            SynoVelConfig.MinimizeToTray = (bool) toggleMinimize.IsChecked;
-            SynoVelConfig.AutomaticallySubmitErrorLogs = (bool) toggleSubmitErrorLogs.IsChecked;
-            SynoVelConfig.AutoSyncContacts = (bool) toggleSyncOutlookContacts.IsChecked ? "YES" : "NO";
+            SynoVelConfig.MinimizeToTray = toggleMinimize.IsChecked;
+            SynoVelConfig.AutomaticallySubmitErrorLogs = toggleSubmitErrorLogs.IsChecked;
+            SynoVelConfig.AutoSyncContacts = toggleSyncOutlookContacts.IsChecked ? "YES" : "NO";
             SynoVelConfig.SaveSettingsThreadSafe();
 
-            if ((bool) toggleSyncOutlookContacts.IsChecked)
+            if (toggleSyncOutlookContacts.IsChecked)
             {
                OutlookImporter.SyncAddresses();
             }
@@ -451,13 +451,13 @@ namespace SynoVel.Pages
 
         private void BtnDownloadSettingsSave_OnClick(object sender, RoutedEventArgs e)
         {
-            SynoVelConfig.AutoDownloadEnabled = (bool) toggleAutodownloadOnOff.IsChecked;
+            SynoVelConfig.AutoDownloadEnabled = toggleAutodownloadOnOff.IsChecked;
             SynoVelConfig.SaveSettingsThreadSafe();
             Main.GetInstance().SetAutoDownloaderIcon();
 
             // When auto download is turned off, it returns before saving anything else, so other
             // edits in the panel are dropped.
-            if (!(bool) toggleAutodownloadOnOff.IsChecked)
+            if (!toggleAutodownloadOnOff.IsChecked)
             {
                 Main.GetInstance().SetTaskbarMessage("Automatic download disabled", false, 5000);
                 return;
@@ -469,7 +469,7 @@ namespace SynoVel.Pages
                 SynoVelConfig.AutoDownloadPath = txtDownloadFolderPath.Content.ToString();
             }
 
-            SynoVelConfig.AutoDownloadGetForAllUsers = (bool) cbItemAllUsers.IsSelected;
+            SynoVelConfig.AutoDownloadGetForAllUsers = cbItemAllUsers.IsSelected;
             // "All" is stored as Unix time 0. The other choices are stored relative to the moment
             // of saving, not to when they were chosen.
             if (cb90.IsSelected)
@@ -483,7 +483,7 @@ namespace SynoVel.Pages
 
 
             SynoVelConfig.AutoDownloadFolderStructure = txtAutoDownloadFolderStructure.Text;
-            SynoVelConfig.PlaySoundWhenNewTransferInInbox = (bool) toggleSoundInbox.IsChecked;
+            SynoVelConfig.PlaySoundWhenNewTransferInInbox = toggleSoundInbox.IsChecked;
             SynoVelConfig.SaveSettingsThreadSafe();
             Main.GetInstance().SetTaskbarMessageNoTimeout("Automatic download enabled", true);
 

@@ -39,14 +39,12 @@ namespace SynoVel.Util
         internal static double NewestVersionAvailable()
         {
             var doc = System.Xml.Linq.XDocument.Load(FeedUrl);
-            var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return double.Parse(doc.Element("Settings").Element("NewestVersion").Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         internal static string UpdateUrl()
         {
             var doc = System.Xml.Linq.XDocument.Load(FeedUrl);
-            var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return doc.Element("Settings").Element("DownloadUrl").Value;
         }
 

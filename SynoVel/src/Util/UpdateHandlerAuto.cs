@@ -72,15 +72,12 @@ namespace SynoVel.Util
         internal static double NewestAutoUpdateVersionAvailable()
         {
             var doc = System.Xml.Linq.XDocument.Load(UpdateHandler.FeedUrl);
-            var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
             return double.Parse(doc.Element("Settings").Element("NewestAutoUpdateVersion").Value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static string UpdateUrl()
         {
             var doc = System.Xml.Linq.XDocument.Load(UpdateHandler.FeedUrl);
-            var versionElement = doc.Descendants("Settings").Descendants("NewestVersion");
-
             return doc.Element("Settings").Element("AutoUpdateDownloadUrl").Value;
         }
 

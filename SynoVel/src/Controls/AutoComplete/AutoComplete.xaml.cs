@@ -70,7 +70,6 @@ namespace SynoVel.Controls.AutoComplete
             int pos = -1;
             foreach (AutoCompleteItem child in wrapPanelToField.Children)
             {
-                string s = child.GetEmail();
                 // Backspace in a tag deletes the tag in front of it; from the first tag (index 0)
                 // nothing is removed.
                 if (child == (AutoCompleteItem)e.OriginalSource && i > 0)
