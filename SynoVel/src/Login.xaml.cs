@@ -104,7 +104,7 @@ namespace SynoVel
             }
             
             // Clears an error border left from an earlier attempt.
-            SynoVelUtil.RunTaskInDispachThread(new Action(() => borderEmail.BorderBrush = ColorManager.Instance.BorderBrushStandard));
+            SynoVelUtil.RunTaskInDispachThread(() => borderEmail.BorderBrush = ColorManager.Instance.BorderBrushStandard);
 
             // Password box visible means login mode; reset mode hides it.
             if (txtPassword.IsVisible)
@@ -131,7 +131,7 @@ namespace SynoVel
 
                 // The API call runs off the UI thread, so every control access inside goes through
                 // RunTaskInDispachThread.
-                SynoVelUtil.RunTask(new Action(() =>
+                SynoVelUtil.RunTask(() =>
                 {
                     try
                     {
@@ -141,14 +141,14 @@ namespace SynoVel
                         // signed-in user.
                         SynoVelConfig.SaveSettingsThreadSafe();
 
-                        SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                        SynoVelUtil.RunTaskInDispachThread(() =>
                         {
                             App.ClearCache();
                             App.LoadUserContactsAndCompanyFromServerInParalell();
 
                             Main.GetInstance().InitializeUIAccordingToUser();
                             Close();
-                        }));
+                        });
                     }
                     catch (DorvelixApiException ex)
                     {
@@ -158,14 +158,14 @@ namespace SynoVel
                         switch (ex.Status)
                         {
                             case DorvelixApiStatusCodes.InvalidLogin:
-                                SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                                SynoVelUtil.RunTaskInDispachThread(() =>
                                 {
                                     borderPassword.BorderBrush = ColorManager.Instance.BorderBrushError;
                                     txtPassword.Focus();
-                                }));
+                                });
                                 break;
                             case DorvelixApiStatusCodes.CaptchaRequired:
-                                SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                                SynoVelUtil.RunTaskInDispachThread(() =>
                                 {
                                     MessageBox.Show(@"You need to log in using www.dorvelix.example in order to verify that you are a human." + "\n\nClick OK to proceed", @"Login error - CAPTCHA required", MessageBoxButton.OK, MessageBoxImage.Error);
 
@@ -173,7 +173,7 @@ namespace SynoVel
                                     browser.StartInfo.UseShellExecute = true;
                                     browser.StartInfo.FileName = "https://www.dorvelix.example/login" ;
                                     browser.Start();
-                                }));
+                                });
                                 break;
                             default:
                                 // Any other status is rethrown out of this task; the finally block
@@ -192,7 +192,7 @@ namespace SynoVel
                     {
                         // Runs after success, a handled error or a rethrow, so the waiting
                         // animation is always hidden again.
-                        SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                        SynoVelUtil.RunTaskInDispachThread(() =>
                         {
                             //Done
                             pbWaiting.Visibility = Visibility.Collapsed;
@@ -200,9 +200,9 @@ namespace SynoVel
                             btnLogin.IsEnabled = true;
                             txtEmail.IsEnabled = true;
                             txtPassword.IsEnabled = true;
-                        }));
+                        });
                     }
-                }));
+                });
             }
             else
             {
@@ -214,7 +214,7 @@ namespace SynoVel
 
                 // Reset request runs off the UI thread; afterwards the buttons are re-enabled and
                 // the window returns to login mode.
-                SynoVelUtil.RunTask(new Action(() =>
+                SynoVelUtil.RunTask(() =>
                 {
                     try
                     {
@@ -222,14 +222,14 @@ namespace SynoVel
                     }
                     finally
                     {
-                        SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                        SynoVelUtil.RunTaskInDispachThread(() =>
                         {
                             InitializeLoginWindow();
                             btnCancelPasswordReset.IsEnabled = true;
                             btnLogin.IsEnabled = true;
-                        }));
+                        });
                     }
-                }));
+                });
             }
         }
 
@@ -248,7 +248,7 @@ namespace SynoVel
             {
                 // Enter in the password box acts like the button. Null sender and args are passed
                 // because btnLogin_Click reads neither.
-                SynoVelUtil.RunTaskInDispachThread(new Action(() => btnLogin_Click(null, null)));
+                SynoVelUtil.RunTaskInDispachThread(() => btnLogin_Click(null, null));
             }
         }
 
@@ -284,7 +284,7 @@ namespace SynoVel
                 if (string.IsNullOrWhiteSpace(result?.AccessToken) || string.IsNullOrWhiteSpace(result?.IdToken))
                 {
                     MessageBoxExtended.Show(@"Azure authentication failed");
-                    SynoVelUtil.RunTaskInDispachThread(new Action(() => { Visibility = Visibility.Visible; }));
+                    SynoVelUtil.RunTaskInDispachThread(() => { Visibility = Visibility.Visible; });
                     return;
                 }
 
@@ -296,7 +296,7 @@ namespace SynoVel
                     var errorMessage = GetUserErrorMessageFromAzureLoginErrorResponse(loginResponse.responsestatus);
                     HandleFailedLogin(nameof(auth.LoginAzure), loginResponse, errorMessage);
 
-                    SynoVelUtil.RunTaskInDispachThread(new Action(() => { Visibility = Visibility.Visible; }));
+                    SynoVelUtil.RunTaskInDispachThread(() => { Visibility = Visibility.Visible; });
                     return;
                 }
 
@@ -307,7 +307,7 @@ namespace SynoVel
                 {
                     HandleFailedLogin(nameof(auth.GetUser), loginResponse, user.errormessage);
 
-                    SynoVelUtil.RunTaskInDispachThread(new Action(() => { Visibility = Visibility.Visible; }));
+                    SynoVelUtil.RunTaskInDispachThread(() => { Visibility = Visibility.Visible; });
                     return;
                 }
 
@@ -317,7 +317,7 @@ namespace SynoVel
 
                 SynoVelConfig.SaveSettingsThreadSafe();
 
-                SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                SynoVelUtil.RunTaskInDispachThread(() =>
                 {
                     App.ClearCache();
                     App.LoadUserContactsAndCompanyFromServerInParalell();
@@ -326,7 +326,7 @@ namespace SynoVel
 
                     // Shown after the window closes, for accounts just created or converted.
                     InformUserAboutAccountCreationOrConversion(loginResponse, "Azure AD");
-                }));
+                });
             }
             catch (Exception ex)
             {
@@ -339,13 +339,13 @@ namespace SynoVel
                 }
 
                 // The login did not happen, so the window is shown again for another try.
-                SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+                SynoVelUtil.RunTaskInDispachThread(() =>
                 {
                     App.ClearCache();
                     App.LoadUserContactsAndCompanyFromServerInParalell();
                     Main.GetInstance().InitializeUIAccordingToUser();
                     Visibility = Visibility.Visible;
-                }));
+                });
             }
         }
 
@@ -374,14 +374,14 @@ namespace SynoVel
         {
             MessageBoxExtended.Show(userMessage);
 
-            SynoVelUtil.RunTaskInDispachThread(new Action(() =>
+            SynoVelUtil.RunTaskInDispachThread(() =>
             {
                 SynoVelConfig.Reset();
                 SynoVelConfig.SaveSettingsThreadSafe();
                 App.ClearCache();
                 Main.GetInstance().InitializeUIAccordingToUser();
                 Main.GetInstance().ShowNew();
-            }));
+            });
         }
 
         /// <summary>
